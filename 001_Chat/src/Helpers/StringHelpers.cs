@@ -1,0 +1,15 @@
+using System.Text.RegularExpressions;
+
+namespace Chat.Helpers
+{
+	public static class StringHelpers
+	{
+		public static bool IsValidEmail(this string EmailAddress)
+		{
+			Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+			Match match = regex.Match(EmailAddress);
+
+			return match.Success;
+		}
+	}
+}

@@ -1,0 +1,603 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace ChatCliente {
+  internal partial class MainForm : Form {
+    // ---- Panel derecho: información del cliente --------------------------
+    // Se reconstruye sólo cuando cambian los datos importantes del chat
+    // (no en cada minuto de reloj, para que no parpadee)
+    private void RenderPanelCore() {
+      Dictionary<string, object> c;
+      if (activeId == 0 || !convs.TryGetValue(activeId, out c)) return;
+      var ids = ActiveIds();
+      var nm = PersonName(c, ids);
+      var email = PersonField(c, ids, "email");
+      var country = PersonField(c, ids, "country");
+      // The active conversation is listed first. Distinct makes a channel and phone pair shared by
+      // several linked chats produce only one row.
+      var chs = ids.OrderBy((long x) => x == activeId ? 0 : 1).Select((long x) => ConvOf(x)).Where((Dictionary<string, object> x) => x != null)
+                   .Select((Dictionary<string, object> x) => U.S(x, "channel") + "|" + U.S(x, "phone")).Distinct().ToList();
+      string lang = U.S(c, "lang");
+      var collapsed = PanelCollapsedNow;
+      List<Dictionary<string, object>> hist;
+      histories.TryGetValue(activeId, out hist);
+      bool histL = histLoading.Contains(activeId);
+      var fr = new List<string[]>();
+      var cs = new List<Dictionary<string, object>>();
+      foreach (var x in ids) { var v = ConvOf(x); if ((object)v != null) cs.Add(v); }
+      cs = cs.OrderBy((Dictionary<string, object> x) => U.L(x, "created_at")).ToList();
+      foreach (var x in cs) {
+        // Chats are taken oldest first. RemoveAll followed by Add lets the newest answer for a
+        // label win and moves that label to the end.
+        foreach (var a in U.A(x, "answers")) { fr.RemoveAll((string[] p) => p[0] == U.S(a, "label")); fr.Add(new string[] { U.S(a, "label"), U.S(a, "value") }); }
+      }
+      // La firma abarca todo lo que pinta el panel
+      var sig = string.Join("|", new object[] {
+        string.Join(";", fr.Select((string[] x) => x[0] + "=" + x[1])), activeId, collapsed, custFull.Width, custFull.Height,
+        ActiveResolved(), nm, email, string.Join(",", chs), country, lang, U.L(c, "assigned_to"),
+        hist == null ? -1 : hist.Count, histL, histOpen, permKey, bResolve.Enabled
+      });
+      if (sig == panelSig) return; // nada cambió: no tocar nada (cero parpadeo)
+      // The signature is stored before anything is rebuilt. Callers that need a forced repaint set
+      // panelSig to null first.
+      panelSig = sig;
+      bool resolved = ActiveResolved();
+      var ch = U.S(c, "channel");
+      var cid = country;
+
+      // These shared buttons outlive each rebuild. They are kept out of the disposal and added
+      // again below.
+      var keep = new HashSet<Control> { bTransfer, bResolve, bEmail, bDelete,
+                                        sTransfer, sResolve, sEmail, sHistory, sDelete, sHistoryCount };
+      bResolve.Text = resolved ? "↺   Reabrir" : "✓   Resolver";
+      tips.SetToolTip(sResolve, resolved ? "Volver a abrir la conversación" : "Marcar como resuelta");
+      sResolve.Text = resolved ? "\uE7A7" : "\uE73E";
+
+      int hn = hist == null ? 0 : hist.Count;
+      if (collapsed) {
+        // ----- Tira plegada: solo iconos -----
+        custStrip.SuspendLayout();
+        DisposeChildren(custStrip, keep);
+        var pic = new PictureBox {
+          Image = Flags.Circle(cid, U.P(28), ch),
+          SizeMode = PictureBoxSizeMode.CenterImage,
+          Bounds = new Rectangle(U.P(7), U.P(12), U.P(30), U.P(30))
+        };
+        tips.SetToolTip(pic, nm + (cid != "" ? " · " + Flags.Name(cid) : ""));
+        custStrip.Controls.Add(pic);
+        int y = U.P(54);
+        foreach (var b in new[] { sTransfer, sResolve, sEmail, sHistory, sDelete }) {
+          // sHistory is always shown and the rest depend on permissions. y only advances for
+          // buttons that are shown, so no gaps appear.
+          bool show = b == sTransfer ? Can("transfer") : b == sResolve ? Can("resolve") :
+                      b == sEmail ? Can("email") : b == sDelete ? Can("delete") : true;
+          if (!show) continue;
+          b.Location = new Point(U.P(6), y);
+          custStrip.Controls.Add(b);
+          y += b.Height + U.P(6);
+        }
+        tips.SetToolTip(sHistory, hist == null ? "Chats anteriores de este cliente"
+          : hn == 0 ? "Sin chats anteriores"
+          : (hn + (hn == 1 ? " chat anterior" : " chats anteriores")));
+        stripHistCount = hn;
+        sHistory.Invalidate();
+        custStrip.ResumeLayout();
+        return;
+      }
+
+      // ----- Panel completo -----
+      custFull.SuspendLayout();
+      DisposeChildren(custFull, keep);
+      // The scrollbar width is always subtracted, so the layout doesn't shift when the scrollbar
+      // appears.
+      int cw = custFull.Width - SystemInformation.VerticalScrollBarWidth;   // ancho de la ventana, sin la barra
+      int x0 = U.P(14), w = cw - U.P(22);
+      int yy = U.P(18);
+
+      var big = new PictureBox {
+        Image = Flags.Circle(cid, U.P(56), ch),
+        SizeMode = PictureBoxSizeMode.CenterImage,
+        Bounds = new Rectangle((cw - U.P(58)) / 2, yy, U.P(58), U.P(58))
+      };
+      custFull.Controls.Add(big);
+      yy = big.Bottom + U.P(6);
+      custFull.Controls.Add(new Label { Text = nm, Font = U.Bold, ForeColor = U.Ink,
+        TextAlign = ContentAlignment.MiddleCenter, AutoEllipsis = true, UseMnemonic = false,
+        Bounds = new Rectangle(x0, yy, w, U.P(22)) });
+      yy += U.P(22);
+      var flat = new List<string>();
+      if (cid != "") flat.Add(Flags.Name(cid));
+      if (lang != "") flat.Add(U.LangName(lang));
+      custFull.Controls.Add(new Label { Text = flat.Count > 0 ? string.Join(" · ", flat) : U.Channel(ch), Font = U.Small, ForeColor = U.Muted,
+        TextAlign = ContentAlignment.MiddleCenter, AutoEllipsis = true,
+        Bounds = new Rectangle(x0, yy, w, U.P(18)) });
+      yy += U.P(28);
+      custFull.Controls.Add(new Panel { BackColor = U.Line2, Bounds = new Rectangle(x0, yy, w, 1) });
+      yy += U.P(10);
+
+      // Filas de datos
+      Action<string, string, string> row = (icon, text, hint) => {
+        var l = new Label { Text = icon + "   " + text, Font = U.Small, ForeColor = U.Muted,
+          Tag = icon, AutoEllipsis = true, Bounds = new Rectangle(x0, yy, w, U.P(20)), TextAlign = ContentAlignment.MiddleLeft };
+        // Clipboard errors are ignored, so the "Copiado" tip is simply skipped.
+        if (hint != null) { tips.SetToolTip(l, hint + "\nDoble clic → copiar"); ToolTip k = tips; l.DoubleClick += (s, e) => { try { Clipboard.SetText(hint); k.Show("Copiado", custFull, yy - custFull.VerticalScroll.Value, 22, 1200); } catch { } }; l.Cursor = Cursors.Hand; }
+        custFull.Controls.Add(l);
+        yy += U.P(25);
+      };
+      foreach (var x in chs) { var pn = x.Split('|')[0]; var pi = x.Split('|')[1]; row(pn == "whatsapp" ? "\uE717" : (pn == "facebook" ? "\uE8BD" : "\uE774"), U.Channel(pn) + (pi != "" ? " · " + pi : ""), null); }
+      if (email != "") row("\uE715", email, null);
+      foreach (var f in fr) row("\uE8BD", f[0] + ": " + f[1], null);
+      row("\uE823", "Inicio " + U.Time(U.L(c, "created_at")), null);
+      long asg = U.L(c, "assigned_to");
+      row("\uE77B", asg != 0 ? "Atiende: " + AgentName(asg) : "Sin asignar", null);
+      string url = U.S(c, "page_url");
+      if (ch == "web" && url != "") row("\uE774", "Desde: " + url, url);
+      yy += U.P(4);
+
+      // --- Chats anteriores de este cliente ---
+      if (hist == null || histL) {
+        custFull.Controls.Add(new Label { Text = "Buscando chats anteriores…", Font = U.Small, ForeColor = U.Muted,
+          Bounds = new Rectangle(x0, yy, w, U.P(22)), TextAlign = ContentAlignment.MiddleLeft });
+      } else if (hn == 0) {
+        custFull.Controls.Add(new Label { Text = "Sin chats anteriores", Font = U.Small, ForeColor = U.Muted,
+          Bounds = new Rectangle(x0, yy, w, U.P(22)), TextAlign = ContentAlignment.MiddleLeft });
+      } else {
+        var it = new Btn { Text = (histOpen ? "▴  " : "▾  ") + hn + (hn == 1 ? " chat anterior" : " chats anteriores"),
+          Font = U.Small, ForeColor = U.BlueD, FlatStyle = FlatStyle.Flat, BackColor = Color.White,
+          TextAlign = ContentAlignment.MiddleLeft, Cursor = Cursors.Hand, Bounds = new Rectangle(x0, yy, w, U.P(28)) };
+        it.FlatAppearance.BorderColor = U.Line;
+        it.FlatAppearance.MouseOverBackColor = U.Paper;
+        tips.SetToolTip(it, "Conversaciones anteriores de este cliente (mismo correo, teléfono o remitente)");
+        it.Click += (s, e) => { histOpen = !histOpen; panelSig = null; RenderPanel(); };
+        custFull.Controls.Add(it);
+        yy += U.P(32);
+        if (histOpen) {
+          foreach (var h2 in hist) {
+            // A C# foreach variable is new on each pass, so each row's handler opens its own chat.
+            Action<object, System.EventArgs> go = (s, e) => GoToChat(h2);
+            string est = U.S(h2, "status") == "resolved" ? "resuelto" : (U.S(h2, "status") == "closed" ? "cerrado" : "abierto");
+            // created_at is in Unix milliseconds and is shown as a local date.
+            string fe = DateTimeOffset.FromUnixTimeMilliseconds(U.L(h2, "created_at")).LocalDateTime.ToString("dd/MM/yyyy");
+            string meta = U.S(h2, "subject") + (U.S(h2, "agent") != "" ? " · " + U.S(h2, "agent") : "") + " · " + est;
+            var bar = new Panel { BackColor = Color.FromArgb(181, 212, 244), Bounds = new Rectangle(x0, yy + U.P(2), U.P(2), U.P(34)) };
+            var l1 = new LinkLabel { Text = fe + " · " + U.Channel(U.S(h2, "channel")), Font = U.SmallBold, LinkColor = U.Ink, ActiveLinkColor = U.Brand,
+              LinkBehavior = LinkBehavior.HoverUnderline, AutoSize = false, UseMnemonic = false,
+              Bounds = new Rectangle(x0 + U.P(8), yy, w - U.P(8), U.P(18)) };
+            var l2 = new Label { Text = meta, Font = U.Small, ForeColor = U.Muted, AutoEllipsis = true, UseMnemonic = false,
+              Cursor = Cursors.Hand, Bounds = new Rectangle(x0 + U.P(8), yy + U.P(18), w - U.P(8), U.P(18)) };
+            tips.SetToolTip(l1, "Ir a este chat en la conversación");
+            tips.SetToolTip(l2, meta);
+            l1.LinkClicked += (s, e) => go(s, e);
+            l2.Click += (s, e) => go(s, e);
+            custFull.Controls.Add(bar); custFull.Controls.Add(l1); custFull.Controls.Add(l2);
+            yy += U.P(42);
+          }
+        }
+      }
+
+      // --- Acciones al pie ---
+      var act = new List<Button>();
+      if (Can("transfer")) act.Add(bTransfer);
+      if (Can("resolve")) act.Add(bResolve);
+      if (Can("email")) act.Add(bEmail);
+      if (Can("delete")) act.Add(bDelete);
+      Func<Button, int> bh = (b) => (b == bTransfer ? U.P(40) : U.P(32));
+      int total = act.Sum(bh);
+      // The buttons sit at the bottom of the panel unless the content reaches lower down. With
+      // U.P(n) equal to n, a height of 600 and buttons of 40+32+32 give 488, unless the content
+      // ends below 472.
+      int ay = Math.Max(yy + U.P(16), custFull.Height - total - U.P(8));
+      foreach (var b in act) {
+        b.Bounds = new Rectangle(x0, ay, w, bh(b));
+        custFull.Controls.Add(b);
+        ay += bh(b) + U.P(6);
+      }
+      custFull.ResumeLayout();
+    }
+
+    // Busca los chats anteriores del cliente del chat activo
+    private async void LoadHistory(long id) {
+      // SIEMPRE quitar "cargando" al salir, incluso si el chat se cerró a la mitad
+      // (si no, ese cliente no volvía a pedirse nunca más)
+      try {
+      var actives = new HashSet<long>();
+      var list = new List<Dictionary<string, object>>();
+      // The body always ends in break, so it runs at most once. The loop only gives the early
+      // exits a break target.
+      for (int i = 0; i < 3; i++) {
+        var c = ConvOf(id); if ((object)c == null) break;
+        long oid; var ids = ConvIdsOf(c, out oid);
+        if ((object)ids == null) break;											// sin id web ni parejas todavía
+        string q = "sk=" + ids.Count + "&id=" + oid;
+        int[] chans = { ids.Contains((long)c["id"]) ? (int)(long)c["id"] : 0, 0 };
+        foreach (var k in ids.Where((long x) => x != (long)c["id"])) chans[k.ToString()[0] == '+' ? 1 : 0] = (int)k;
+        q += "&ch=" + chans[0] + "." + chans[1];
+        if (c["value"] != null) q += "&contact_id=" + U.L(c, "value");
+        var r = await api.Get("/my/convs/all" + (q[0] == 's' || i == 0 ? "?" : "&") + q);
+        // The user may have switched chats during the await. The result is then dropped, and
+        // finally still clears the loading flag.
+        if (activeId != id) break;
+        if (r == null) { break; }
+        // Solo los chats ANTERIORES a los que se ven en la conversación
+        var seen = ActiveIds();
+        foreach (var x in U.AO(r, "convs")) {
+          var xid = U.L(x, "id");
+          if (seen.Contains(xid)) continue;												// el mismo: no se repite
+          // Children whose parent is not on screen are left out, so chats passed to a colleague
+          // are not listed.
+          if (U.L(x, "parent_id") != 0 && !seen.Contains(U.L(x, "parent_id"))) continue;	// derivado a un compañero
+          merge(x); list.Add(x); actives.Add(xid);
+        }
+        break;
+      }
+      if (actives.Count > 0) {
+        long oid; ConvIdsOf((Dictionary<string, object>)convs[id], out oid);
+        long day = 24L * 3600000L, ts = U.L((Dictionary<string, object>)convs[id], "created_at");
+        foreach (var x in U.AO(await api.Get("/my/convs/all?ch=" + convOnly(actives) + (oid != 0 ? "&id=" + oid : ""))
+                                    ?? new Dictionary<string, object>(), "convs")) {
+          long xid = U.L(x, "id");
+          // Chats from the first query are skipped, and so are chats that fail byContact.
+          if (actives.Contains(xid) || !byContact(x)) continue;
+          long xts = U.L(x, "created_at"), ma = 0;
+          foreach (var m in U.AO(x, "messages"))
+            if (m.ContainsKey("at")) ma = Math.Max(ma, U.L(m, "at") != 0 ? U.L(m, "at") : xts);
+          // When oid is 0 there is no contact-level id. Then a chat is kept only if its latest
+          // message time, or its creation time if it has no message times, is within one day
+          // (86,400,000 ms) of the active chat's creation.
+          if (oid == 0 && Math.Abs((ma != 0 ? ma : xts) - ts) > day) continue;
+          merge(x); list.Add(x);
+        }
+      }
+      histories[id] = list;
+      // The list is stored even when it is empty, so the panel can show "Sin chats anteriores"
+      // instead of the loading text.
+      histOpen = true;
+      if (activeId == id) { panelSig = null; RenderPanel(); }
+      } finally {
+        histLoading.Remove(id);
+        if (activeId == id) { panelSig = null; RenderPanel(); }
+      }
+    }
+
+    // Ir a un chat anterior en la conversación
+    private void GoToChat(Dictionary<string, object> h) {
+      var ctl = flow.Controls.Cast<Control>().FirstOrDefault((Control x) => x.Name == "conv" + U.L(h, "id"));
+      if (ctl == null) { ShowHistoryChat(h); return; }
+      var sb = flow.VerticalScroll;
+      // ctl.Top is measured from the current scroll offset, so the scroll value is added to get
+      // the absolute position.
+      flow.AutoScrollPosition = new Point(0, sb.Value + ctl.Top);
+    }
+
+    // Un chat anterior que no está en la conversación: se trae y se abre su ventana
+    private async void ShowHistoryChat(Dictionary<string, object> h) {
+      long id = U.L(h, "id");
+      // If Reload fails, nothing opens.
+      if (!await Reload(id)) return;
+      var c = (Dictionary<string, object>)convs[id];
+      // The history row's status and subject replace what the reloaded chat holds.
+      c["status"] = U.S(h, "status");
+      c["subject"] = U.S(h, "subject");
+      if (U.S(h, "agent") != "") c["archived_by"] = U.S(h, "agent");	// quién lo cerró
+      ShowChat(c, null);
+    }
+
+    // Arranque oculto: se crea la ventana sin mostrarla
+    protected override void SetVisibleCore(bool value) {
+      // Only the first show is suppressed. The handle is created so the hidden window exists, and
+      // later Show calls behave normally.
+      if (startHidden && value && !IsHandleCreated) { CreateHandle(); value = false; }
+      base.SetVisibleCore(value);
+    }
+
+    // El usuario cerró la ventana: queda en la bandeja, sigue recibiendo
+    protected override void OnFormClosing(FormClosingEventArgs e) {
+      // Only a close by the user is turned into hiding. Closes from Windows, or after quitting is
+      // set, go through.
+      if (!quitting && e.CloseReason == CloseReason.UserClosing) {
+        e.Cancel = true;
+        Hide();
+        tray.ShowBalloonTip(3000, U.App + " sigue activo", "Seguirás recibiendo los avisos. Para salir: clic derecho en este icono → Salir.", ToolTipIcon.Info);
+        return;
+      }
+      Sounds.StopRing();
+      tray.Visible = false;
+      // Quedarse "desconectado" (sin esperar el timeout del servidor)
+      if (me != null && !offline && !string.IsNullOrEmpty(api.Token)) {
+        // The offline notice runs off the UI thread and is waited on for at most 2 seconds, so
+        // closing can't hang. Errors are ignored.
+        try { System.Threading.Tasks.Task.Run(() => api.Post("/me/offline", null)).Wait(2000); } catch { }
+      }
+      base.OnFormClosing(e);
+      // Traspasar la actualización ya descargada (si la hay) al salir
+      if (!e.Cancel && updReady != null) {
+        try { Updater.Swap(Application.ExecutablePath); updReady = null; }
+        catch (Exception ex) { Program.LogError(ex); }
+      }
+    }
+
+    // ====== Actualización del propio programa ============
+
+    private static double IdleSeconds() {
+      var li = new LastInput { cbSize = (uint)Marshal.SizeOf(typeof(LastInput)) };
+      if (!GetLastInputInfo(ref li)) return 0;
+      // The subtraction is done in int and then cast to uint, so the elapsed time stays right when
+      // the tick count wraps past int.MaxValue. For example, now 5000 and last input 2000 give 3.0
+      // seconds. A failed call returns 0, which counts as not idle.
+      return (uint)(Environment.TickCount - (int)li.dwTime) / 1000.0;
+    }
+
+    // Reiniciarse solo cuando no estorba: sin trabajo pendiente, conectado y, o bien la ventana
+    // se usó por última vez hace un rato, o no hay nada más frente al escritorio
+    private bool GoodMomentToUpdate() {
+      if (ringing.Count > 0) return false;																 // llamada entrante
+      if (input.Text.Trim() != "" || signupBusy || !bSend.Enabled || !bAttach.Enabled) return false;	// cualquier cosa a medio hacer
+      if (Application.OpenForms.Cast<Form>().Any((Form f) => f != this && f != ringForm && f != signupForm && f.Visible)) return false;	// envío, correo, transferir, ventana de llamada…
+      // Without a remembered session, a restart would come back at the login screen.
+      if (me != null && !cfg.Remember) return false;													 // sin sesión que recordar, se volvería al login
+      // When another app is in front, one idle minute is enough if this window is hidden or
+      // minimized. Otherwise three minutes are needed.
+      bool frontIdle = (ActiveForm == null && (!Visible || WindowState == FormWindowState.Minimized || IdleSeconds() > 60)) || IdleSeconds() > 180; // el teclado lleva un minuto quieto (si no está en primer plano) o tres minutos (si lo está)
+      return frontIdle;
+    }
+
+    // ¿Hay una versión nueva? En manual avisa también cuando no hay nada.
+    private async Task UpdateTick() {
+      if (selfUpdating || !(await api.Get("/me")).ContainsKey("version")) return;
+      var info = await Updater.SelfInfo();
+      // /me is queried again because ringing and the session may change during the SelfInfo await.
+      if (ringing.Count > 0 || selfUpdating || !(await api.Get("/me")).ContainsKey("version")) return;
+      if (info == null || info.Count == 0) {
+        if (manualCheck) { manualCheck = false; tray.ShowBalloonTip(3000, "Actualización", "No hay actualizaciones pendientes.", ToolTipIcon.Info); }
+        return;
+      }
+      // A series is Ver / 100000 in integer division. For example, 1234567 and 1299999 both give
+      // 12, so they are the same series.
+      int hotfix = Program.Ver(info[0]), installed = Program.Ver(Application.ProductVersion);
+      bool restart = info[1].ToLower() == "true";
+      // This one pair of series values is treated as the same series.
+      bool jump = hotfix / 100000 != installed / 100000 &&	// paso a otra serie
+                  !(hotfix / 100000 == 202611 && installed / 100000 == 202610);
+      // Manual checks, updates that need no restart, and series jumps don't wait for a good
+      // moment.
+      if (!manualCheck && restart && !jump && !GoodMomentToUpdate()) return;		// mientras no toque, espera a otros minutos
+      if (jump) { RestartForUpdate(); return; }										// serie nueva: no se actualiza en marcha
+      if (updReady != info[0]) {
+        string dest = Path.Combine(Path.GetTempPath(), CanWrite(Application.ExecutablePath) ? "chat-update.exe" : "chat-update-" + Environment.UserName + ".exe");
+        await Updater.SelfDownload(info[2], File.Exists(dest) ? File.ReadAllBytes(dest) : null, dest);
+      } else {
+        // This waits at most 5 × 500 ms = 2.5 s for the file to appear.
+        for (int i = 0; i < 5 && !File.Exists(updReady); i++) await Task.Delay(500);
+      }
+      if (!File.Exists(updReady)) manualCheck = false;														// no se pudo descargar: el aviso se muestra otro día
+      else if (restart) RestartForUpdate();
+      else {
+        if (!manualCheck) tray.ShowBalloonTip(5000, "Actualización", "Hay una actualización; se aplicará al cerrar " + U.App + ".", ToolTipIcon.Info);
+        manualCheck = false;
+      }
+    }
+
+    // Buscar una versión nueva (a mano o cada cierto número de ciclos)
+    private async Task CheckUpdate(bool manual) {
+      // The || chain short-circuits, so overdueCycles only counts automatic calls that pass the
+      // earlier guards. It checks on counts 0, 30, 60 and so on. Nothing runs before the first
+      // sync, while since is 0. Manual checks skip both of these rules.
+      if (updChecking || updReady != null || !updStub || (!manual && (overdueCycles++ % 30 != 0 || since == 0))) return;
+      if (!(await api.Get("/me")).ContainsKey("version")) return;
+      // This stops overlapping checks. It is reset in finally on every exit.
+      updChecking = true;
+      try {
+        var info = await Updater.SelfInfo();
+        if (info == null || info.Count == 0) return;
+        // ¿Una serie nueva? No se aplica en marcha: se reinicia
+        if (Program.Ver(info[0]) / 100000 != Program.Ver(Application.ProductVersion) / 100000 &&
+            !(Program.Ver(info[0]) / 100000 == 202611 && Program.Ver(Application.ProductVersion) / 100000 == 202610)) {
+          RestartForUpdate(); return;
+        }
+        if (info[1].ToLower() == "true" && !GoodMomentToUpdate()) return;	// mientras el usuario esté ocupado, espera a un hueco
+        if (updReady != info[0]) {
+          string dest = Path.Combine(Path.GetTempPath(), CanWrite(Application.ExecutablePath) ? "chat-update.exe" : "chat-update-" + Environment.UserName + ".exe");
+          await Updater.SelfDownload(info[2],
+            File.Exists(dest) ? File.ReadAllBytes(dest) : null, dest);
+        } else {
+          for (int i = 0; i < 5 && !File.Exists(updReady); i++) await Task.Delay(500);
+        }
+        if (File.Exists(updReady)) tray.ShowBalloonTip(5000, "Actualización",
+          "Hay una nueva versión descargada (" + updVer + "). Cuando no estorbe se instalará sola; para aplicarla ya, Ayuda → Buscar actualizaciones.", ToolTipIcon.Info);
+        else if (manual) tray.ShowBalloonTip(5000, "Actualización", "No he podido descargar la actualización. Reviso sola en un rato.", ToolTipIcon.Warning);
+      } catch (Exception e) { Program.LogError(e); if (manual) tray.ShowBalloonTip(5000, "Actualización", "No he podido comprobarlo ahora. Reviso sola en un rato.", ToolTipIcon.Warning); }
+      finally { updChecking = false; }
+    }
+
+    // ¿Se puede escribir junto al ejecutable?
+    private static bool CanWrite(string exe) {
+      // Any exception, such as a denied write or a read-only folder, gives false.
+      try { string z = exe + ".tmp"; File.WriteAllText(z, "");
+            File.Delete(z); return true; } catch { return false; }
+    }
+
+    // Nueva serie: levantar la nueva y cerrarse
+    private async void RestartForUpdate() {
+      // Repeat calls are ignored once a restart is under way.
+      if (selfUpdating) return;
+      selfUpdating = true;
+      // quitting makes OnFormClosing close the app instead of hiding it in the tray.
+      try { quitting = true; Sounds.StopRing(); tray.Visible = false;	// sin el icono de la bandeja (se seguía viendo después de cerrar)
+        Updater.StartRestart(Application.ExecutablePath);
+        Close(); // OnFormClosing: desconexión → Swap → salir
+      } catch (Exception e) { Program.LogError(e); selfUpdating = false; quitting = false; }
+    }
+
+    // Actualiza la cola; si llega una solicitud nueva, avisa con pitido
+    // y muestra la ventana de solicitudes
+    private void UpdateSignups(List<Dictionary<string, object>> list) {
+      if (signupBusy) return;	// no tocar la ventana mientras se está confirmando o descartando una
+      signups = list;
+      if (list.Count == 0) {
+        if (signupForm != null) signupForm.Hide();
+        return;
+      }
+      // Count is used instead of Any because Any would stop at the first unseen id. Count runs the
+      // Add for every item, so every id is recorded as seen, and nuevo is true if at least one was
+      // new.
+      bool nuevo = list.Count(x => signupsSeen.Add(U.L(x, "id"))) > 0;
+      if (signupForm == null)
+        signupForm = new SignupForm { Decide = DecideSignup };
+      if (nuevo) {
+        if (!cfg.Muted) Sounds.Ping();
+        // The window shows the head of the list, which isn't necessarily the new item.
+        signupForm.ShowItem(list[0], list.Count);
+      } else if (signupForm.Visible && !list.Any((x) => U.L(x, "id") == U.L(signupForm.Item, "id"))) {
+        signupForm.ShowItem(list[0], list.Count);   // el de la ventana ya lo procesó otro
+      }
+    }
+
+    // El usuario decide en la ventana: esperar a terminar antes
+    // de mostrar el siguiente (UpdateSignups está bloqueado mientras busy)
+    private async void DecideSignup(Dictionary<string, object> item, string action) {
+      AudioStop();
+      signupBusy = true;
+      try {
+        var r = await Task.Run(() => api.Post("/signups/" + U.L(item, "id") + "/" + action, null));
+        signups = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(signups,
+                    delegate (Dictionary<string, object> x) { return U.L(x, "id") != U.L(item, "id"); }));
+        // The id is forgotten, so if the server sends it again it counts as new.
+        signupsSeen.Remove(U.L(item, "id"));
+        if (r.ContainsKey("agent") && r["agent"] is Dictionary<string, object> && (long)((Dictionary<string, object>)r["agent"])["id"] == 1 &&
+            Program.FirstInFamily(Environment.UserName) && agenteAviso != "rechazada")
+          ShowAgente(false);
+      } finally {
+        signupBusy = false;
+        if (signupForm != null && signupForm.Visible) {
+          // This runs in finally, so it also runs when the post failed and the item is still in
+          // signups. Filtering by id keeps the same request from being shown again.
+          var next = signups.FirstOrDefault((Dictionary<string, object> x) => U.L(x, "id") != U.L(item, "id"));
+          if (next != null) signupForm.ShowItem(next, signups.Count);
+        } else if (signups.Count > 0) UpdateSignups(signups);
+      }
+    }
+
+    // Traer la ventana a primer plano (desde el icono de la bandeja)
+    private void ShowMain() {
+      startHidden = false;
+      if (!ShowInTaskbar) ShowInTaskbar = true;
+      Show();
+      if (WindowState == FormWindowState.Minimized || IsIconic(Handle)) {
+        // Restoring through Win32 also covers a window that is iconic while WindowState disagrees.
+        ShowWindow(Handle, 9);    // SW_RESTORE
+        WindowState = FormWindowState.Normal;
+      }
+      Activate();
+      SetForegroundWindow(Handle);
+    }
+
+    // Login → sesión → bucle de sincronización
+    private async void Start() {
+      timer.Start();
+      // Esperar a que la primera sincronización termine o falle
+      Task syncTask = Sync();
+      // Si tarda más de 8 s, ofrecer reintentar
+      var quick = Task.Delay(8000);
+      var any = await Task.WhenAny(syncTask, quick);
+      // The 8-second race only decides whether the dialog appears. syncTask keeps running either
+      // way.
+      if (any == quick) {
+        new Dialog("Reintentando", "Buscando cliente...", null,
+          new[] { new Dialog.Opt("Reintentar", true), new Dialog.Opt("Cancelar", false) }).ShowDialog();
+        Sync();
+      }
+    }
+
+    // Mostrar la ventana en la pantalla de inicio de sesión (misma ventana, sin duplicados)
+    private void ShowLogin(string error) {
+      // The timer stops so nothing syncs while no one is logged in.
+      timer.Stop();
+      me = null;
+      if (signupForm != null) signupForm.Hide();
+      // Clearing this makes the next session's pending requests count as new.
+      signupsSeen.Clear();
+      Hide();
+      startHidden = false;
+      WindowState = FormWindowState.Normal;
+      using (var lf = new LoginForm(cfg) { }) {
+        if (error != null) lf.LErr.Text = error;
+        lf.BOk.Click += (o, e) => { };
+        if (lf.ShowDialog() != DialogResult.OK) {
+          // quitting makes the close exit the app instead of going to the tray.
+          quitting = true;
+          Close();
+          return;
+        }
+      }
+      StartSession(me);
+    }
+
+    // Entrar con una sesión ya abierta: arranca la bandeja, el panel y el bucle de avisos
+    private void StartSession(Dictionary<string, object> agent) {
+      me = agent;
+      // Every per-session cache is emptied before the new agent's data arrives.
+      convs.Clear(); msgs.Clear(); unread.Clear(); ringing.Clear(); seenIn.Clear(); thread.Clear(); histories.Clear();
+      BuildPeople();
+      since = 0; firstSync = true; activeId = 0; syncCount = 0; offline = false;
+      ApplyOnlineUi();
+      Text = U.App + " — " + U.S(me, "name");
+      tray.Text = U.Cut(U.App);
+      ApplyPerms();
+      templates.Clear();
+      chatPanel.Visible = false;
+      empty.Visible = true;
+      if (startHidden) {
+        startHidden = false;
+        tray.ShowBalloonTip(3000, U.App, "Conectado como " + U.S(me, "name") + ". Recibirás los avisos de chat aquí.", ToolTipIcon.Info);
+      } else ShowMain();
+      timer.Start();
+      Sync();
+    }
+
+    // Cerrar sesión y volver al login
+    private async void Logout() {
+      Sounds.StopRing();
+      try { await Task.Run(() => api.Post("/me/offline", null)); } catch { }
+      Program.Restart(false);
+    }
+
+    // ¿Puede este agente usar una función? (perms del servidor; respaldo por rol)
+    private bool Can(string perm) {
+      if (me == null) return false;
+      object p;
+      // If the server sends a perms array, only that array counts, and an empty array allows
+      // nothing. The role rules below apply only when perms is missing.
+      if (me.TryGetValue("perms", out p) && p is object[])
+        return System.Linq.Enumerable.Any((object[])p, (object x) => Convert.ToString(x) == perm);
+      string r = U.S(me, "role");
+      // Under the role rules, sales can't transfer or delete, only receptionists get templates,
+      // and every other permission is allowed.
+      if (perm == "transfer" || perm == "delete") return r != "sales";
+      return perm == "templates" ? r == "receptionist" : true;
+    }
+
+    private void ApplyPerms() {
+      templatesShown = Can("templates");
+      bTemplates.Visible = templatesShown;
+      LayoutCompose();
+      headTransferShown = Can("transfer");
+      bHeadTransfer.Visible = headTransferShown;
+      LayoutHead();
+      // El panel cambia de forma mostrando y ocultando botones: recolocar siempre lo visible
+      object perms;
+      // The permissions go into the panel signature, so the panel is rebuilt whenever they change.
+      // Without a perms array the key is empty.
+      permKey = me != null && me.TryGetValue("perms", out perms) && perms is object[] ? string.Join(",", System.Linq.Enumerable.Select((object[])perms, Convert.ToString)) : "";
+      panelSig = null;
+      RenderPanel();
+      list.Invalidate();
+    }
+  }
+}
