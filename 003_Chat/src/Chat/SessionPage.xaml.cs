@@ -13,6 +13,11 @@ namespace chat
     public partial class SessionPage : ContentPage
     {
 
+        /// <summary>
+        /// Address of the websocket relay; whoever starts the app points it at the relay it should use.
+        /// </summary>
+        public static string Server { get; set; } = "ws://websocket.example:8080";
+
         public ObservableCollection<Message> Messages { get; set; } = new ObservableCollection<Message>();
 
         WebSocket ws;
@@ -83,7 +88,7 @@ namespace chat
 
             try
             {
-                ws = new WebSocket("ws://websocket.example:8080");
+                ws = new WebSocket(Server);
 
                 ws.Opened += wsopened;
                 ws.MessageReceived += wsmessage;
@@ -194,6 +199,8 @@ namespace chat
             }
             else
             {
+                // The socket keeps the local port of its last connection and would bind it again.
+                ws.LocalEndPoint = null;
                 ws.Open();
                 btn_close.Text = "DISCONNECT";
             }
