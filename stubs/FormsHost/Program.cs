@@ -1,5 +1,5 @@
 // Stand-in for the phone that hosts the chat app: starts App on the stand-in platform as a phone would,
-// and shows the current page in the terminal. Usage: FormsHost [relay address, ws://127.0.0.1:5083 if none].
+// and shows the current page in the terminal. Usage: FormsHost [relay address, ws://localhost:5083 if none].
 // Type "N text" to put text in entry N, "N" to press button N, "back" for the back button, "quit" to end.
 using System;
 using System.Collections;
@@ -23,7 +23,7 @@ namespace FormsHost
         static void Main(string[] args)
         {
             Platform.Init();
-            chat.SessionPage.Server = args.Length > 0 ? args[0] : "ws://127.0.0.1:5083";
+            chat.SessionPage.Server = args.Length > 0 ? args[0] : "ws://localhost:5083";
             app = new chat.App();
             app.SendStart();
             redraw = new Timer(_ => Draw());
