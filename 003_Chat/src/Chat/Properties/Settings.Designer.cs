@@ -13,5 +13,15 @@ namespace Chat.Properties
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("ws://127.0.0.1:5082/")]
+        public string ServerUri
+        {
+            get
+            {
+                return ((string)(this["ServerUri"]));
+            }
+        }
     }
 }
