@@ -37,7 +37,9 @@ namespace Chat
             string data;
             while ((data = await CurrentUser.Receive()) != null)
                 GetPacket(data);
-            MessageBox.Show(CurrentUser.ClientWS.CloseStatusDescription ?? "", "Соединение закрыто");
+            // The server names the reason when it closes the socket itself, as on a ban.
+            if (!string.IsNullOrEmpty(CurrentUser.ClientWS.CloseStatusDescription))
+                MessageBox.Show(CurrentUser.ClientWS.CloseStatusDescription, "Соединение закрыто");
             Close();
         }
 
@@ -100,7 +102,7 @@ namespace Chat
             userFLP.Dock = DockStyle.Right;
             userFLP.FlowDirection = FlowDirection.TopDown;
             userFLP.Name = "userFLP";
-            userFLP.Size = new Size(260, 500);
+            userFLP.Size = new Size(220, 470);
             userFLP.WrapContents = false;
 
             textBox_message.Dock = DockStyle.Fill;
@@ -121,12 +123,12 @@ namespace Chat
             panel_send.Dock = DockStyle.Bottom;
             panel_send.Name = "panel_send";
             panel_send.Padding = new Padding(5);
-            panel_send.Size = new Size(900, 70);
+            panel_send.Size = new Size(720, 70);
 
             AcceptButton = button_send;
             AutoScaleDimensions = new SizeF(8F, 16F);
             AutoScaleMode = AutoScaleMode.Font;
-            ClientSize = new Size(900, 600);
+            ClientSize = new Size(720, 540);
             Controls.Add(messageFLP);
             Controls.Add(userFLP);
             Controls.Add(panel_send);
