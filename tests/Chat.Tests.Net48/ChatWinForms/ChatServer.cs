@@ -46,20 +46,31 @@ namespace Chat.Tests.ChatWinForms
     }
 
     /// <summary>
-    /// Runs test bodies on one thread of their own with the Windows Forms context, as the program's
-    /// UI thread, and pumps its messages while waiting.
+    /// Runs test bodies on one thread of their own, as the program's UI thread: continuations the
+    /// program posts there run while Until pumps its messages. Mono's own Windows Forms context
+    /// sends every post to the one thread that first made a control, so the tests use this one.
     /// </summary>
     public static class Ui
     {
-        static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        static readonly BlockingCollection<Action> bodies = new BlockingCollection<Action>();
+        static readonly ConcurrentQueue<Action> posts = new ConcurrentQueue<Action>();
+
+        class Context : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => posts.Enqueue(() => d(state));
+        }
 
         static Ui()
         {
             var thread = new Thread(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                foreach (var action in work.GetConsumingEnumerable())
-                    action();
+                while (true)
+                {
+                    if (bodies.TryTake(out var body, 10))
+                        body();
+                    else
+                        Application.DoEvents();
+                }
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
@@ -69,7 +80,15 @@ namespace Chat.Tests.ChatWinForms
         {
             Exception error = null;
             var done = new ManualResetEventSlim();
-            work.Add(() => { try { body(); } catch (Exception e) { error = e; } done.Set(); });
+            bodies.Add(() =>
+            {
+                WindowsFormsSynchronizationContext.AutoInstall = false;
+                SynchronizationContext.SetSynchronizationContext(new Context());
+                try { body(); }
+                catch (Exception e) { error = e; }
+                finally { WindowsFormsSynchronizationContext.AutoInstall = true; }
+                done.Set();
+            });
             done.Wait();
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
@@ -82,6 +101,8 @@ namespace Chat.Tests.ChatWinForms
             {
                 if (DateTime.Now > end)
                     throw new TimeoutException();
+                while (posts.TryDequeue(out var post))
+                    post();
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
