@@ -74,7 +74,7 @@ static class ChatServer
         if (refusal != null)
         {
             await Send(socket, new JsonObject { ["auth"] = false, ["reason"] = refusal });
-            await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+            await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
             return;
         }
         foreach (var packet in greeting)
