@@ -6,6 +6,7 @@ app.UseWebSockets();
 switch (name)
 {
     case "relay": Relay.Map(app); break;
+    case "chat": ChatServer.Map(app); break;
     default:
         Console.Error.WriteLine("usage: Servers <server> [--urls http://127.0.0.1:PORT]");
         return 2;
