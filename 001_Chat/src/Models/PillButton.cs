@@ -1,0 +1,10 @@
+namespace Chat.Models
+{
+    /// <summary>
+    /// Lower-case like BotAction, to match the serialised payload fields.
+    /// </summary>
+    public class PillButton
+    {
+        public string text { get; set; }
+    }
+}
