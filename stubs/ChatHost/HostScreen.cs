@@ -76,7 +76,10 @@ namespace ChatHost
                 if (dialog != null && dialog.IsShowing)
                     buttons.Where((b, i) => line == (i + 1).ToString() || string.Equals(line, b.Text, StringComparison.OrdinalIgnoreCase)).FirstOrDefault()?.PerformClick();
                 else if (line == "/tap")
-                    bannerContainer.GetChildAt(0).PerformClick();
+                {
+                    if (bannerShown)
+                        bannerContainer.GetChildAt(0).PerformClick();
+                }
                 else if (chat == null)
                     write("[app] no chat screen");
                 else if (line == "/close")

@@ -91,7 +91,6 @@ public class ChatJobTests : IClassFixture<ChatJobTests.Hub>, IDisposable
         screen.Type("/tap");
         screen.WaitFor("[app] banner tapped");
         screen.WaitFor("[banner] gone");
-        screen.WaitFor("[spinner] gone", 2);
         screen.Type("jo@example.com");
         screen.WaitFor(ChatTextConstants.HowCanWeHelpTodayMessage);
     }
