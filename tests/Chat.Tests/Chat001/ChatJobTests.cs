@@ -106,12 +106,14 @@ public class ChatJobTests : IClassFixture<ChatJobTests.Hub>, IDisposable
     }
 
     [Fact]
-    public void HubStoppingShowsTheChatHasDisconnected()
+    public void HubStoppingFailsTheMessageAndShowsTheChatHasDisconnected()
     {
         using var ownHub = new Hub();
         using var screen = new Screen(ownHub.Url);
-        screen.WaitFor(ChatTextConstants.ChatGetNameText);
+        screen.StartLiveChat();
         ownHub.Dispose();
+        screen.Type("Still there?");
+        screen.WaitFor("chat> " + ChatTextConstants.ChatMessageNotSentText);
         screen.WaitFor("chat> " + ChatTextConstants.ChatUnavailableText);
     }
 
@@ -153,6 +155,8 @@ public class ChatJobTests : IClassFixture<ChatJobTests.Hub>, IDisposable
             WaitFor(ChatTextConstants.InvalidEmailAddress);
             Type("jo@example.com");
             WaitFor(ChatTextConstants.HowCanWeHelpTodayMessage);
+            Type("Something else");
+            WaitFor(ChatTextConstants.MultipleChoiceQuestions);
             Type("/pick 1");
             WaitFor("chat> Hi Jo Smith");
         }
