@@ -218,7 +218,7 @@ static class ChatsonHub
             {
                 case "IsChatAvailable":
                     var department = args.FirstOrDefault()?["Department"]?.ToString();
-                    var waiting = chats.Values.Where(s => !s.Started).Select(s => DateTime.UtcNow - s.Waiting);
+                    var waiting = chats.Values.Where(s => !s.Started && s.Connection != null).Select(s => DateTime.UtcNow - s.Waiting);
                     Call(c, "OnIsChatAvailable", new JsonObject
                     {
                         ["IsChatAvailable"] = open, ["Workgroup"] = department,
@@ -371,7 +371,7 @@ static class ChatsonHub
             foreach (var chat in chats.Values.Where(s => s.Connection == c))
             {
                 chat.Connection = null;
-                Console.WriteLine($"{chat.Name} disconnected");
+                Log($"{chat.Name} disconnected");
             }
     }
 
