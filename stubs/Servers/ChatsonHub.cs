@@ -17,8 +17,6 @@
 // chatsonResponse (a message in ChatContentsMessage, or the advisor leaving in ChatMembersRemoved, which
 // ends the interaction), typingStatusChange (ChatMembersChanged with IsTyping).
 using System.Collections.Concurrent;
-using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 static class ChatsonHub
@@ -37,7 +35,6 @@ static class ChatsonHub
 
     sealed class Connection
     {
-        public required string Id, Token;
         public DateTime LastSeen = DateTime.UtcNow;
         public int Requests;
         readonly List<(long Id, string Json)> queue = new();
@@ -90,7 +87,7 @@ static class ChatsonHub
         {
             var id = Guid.NewGuid().ToString();
             var token = Guid.NewGuid().ToString("N") + ":" + id;
-            connections[token] = new Connection { Id = id, Token = token };
+            connections[token] = new Connection();
             return Results.Json(new Dictionary<string, object?>
             {
                 ["Url"] = "/signalr", ["ConnectionToken"] = token, ["ConnectionId"] = id,
