@@ -98,9 +98,8 @@ static class ChatsonHub
             });
         });
         string[] methods = ["GET", "POST"];
-        app.MapMethods("/signalr/connect", methods, (HttpContext http) => Receive(http, true));
-        app.MapMethods("/signalr/reconnect", methods, (HttpContext http) => Receive(http, false));
-        app.MapMethods("/signalr/poll", methods, (HttpContext http) => Receive(http, false));
+        foreach (var request in new[] { "connect", "reconnect", "poll" })
+            app.MapMethods("/signalr/" + request, methods, (HttpContext http) => Receive(http, request));
         app.MapMethods("/signalr/start", methods, (HttpContext http) =>
             Find(http) == null ? Results.StatusCode(403) : Results.Text("{\"Response\":\"started\"}", "application/json"));
         app.MapMethods("/signalr/abort", methods, (HttpContext http) =>
@@ -125,8 +124,9 @@ static class ChatsonHub
     static Connection? Find(HttpContext http) =>
         connections.TryGetValue(http.Request.Query["connectionToken"].ToString(), out var c) ? c : null;
 
-    // connect, reconnect and poll: one long poll for longPolling, the event stream for serverSentEvents.
-    static async Task Receive(HttpContext http, bool connect)
+    // connect, reconnect and poll: the event stream for serverSentEvents; for longPolling, a poll that waits for
+    // messages, while connect and reconnect are answered at once.
+    static async Task Receive(HttpContext http, string request)
     {
         var c = Find(http);
         if (c == null) { http.Response.StatusCode = 403; return; }
@@ -139,7 +139,7 @@ static class ChatsonHub
             {
                 http.Response.ContentType = "text/event-stream";
                 await Write(http, "data: initialized\n\n");
-                if (connect) await Write(http, "data: {\"C\":\"0\",\"S\":1,\"M\":[]}\n\n");
+                if (request == "connect") await Write(http, "data: {\"C\":\"0\",\"S\":1,\"M\":[]}\n\n");
                 while (!ended.IsCancellationRequested)
                 {
                     var changed = c.Changed;
@@ -156,10 +156,10 @@ static class ChatsonHub
             else
             {
                 http.Response.ContentType = "application/json; charset=UTF-8";
-                if (connect) { await Write(http, "{\"C\":\"0\",\"S\":1,\"M\":[]}"); return; }
+                if (request == "connect") { await Write(http, "{\"C\":\"0\",\"S\":1,\"M\":[]}"); return; }
                 var changed = c.Changed;
                 var (cursor, messages) = c.Take(after);
-                if (messages.Count == 0)
+                if (messages.Count == 0 && request == "poll")
                 {
                     await Task.WhenAny(changed, Task.Delay(TimeSpan.FromSeconds(ConnectionTimeout), ended.Token));
                     (cursor, messages) = c.Take(after);
@@ -197,8 +197,7 @@ static class ChatsonHub
         {
             if (!string.Equals(call["H"]?.ToString(), HubName, StringComparison.OrdinalIgnoreCase))
                 throw new InvalidOperationException($"'{call["H"]}' Hub could not be resolved.");
-            var value = Invoke(c, call["M"]?.ToString() ?? "", call["A"] as JsonArray ?? new JsonArray());
-            if (value != null) result["R"] = value;
+            Invoke(c, call["M"]?.ToString() ?? "", call["A"] as JsonArray ?? new JsonArray());
         }
         catch (InvalidOperationException e)
         {
@@ -207,7 +206,7 @@ static class ChatsonHub
         return Results.Text(result.ToJsonString(), "application/json; charset=UTF-8");
     }
 
-    static JsonNode? Invoke(Connection c, string method, JsonArray args)
+    static void Invoke(Connection c, string method, JsonArray args)
     {
         lock (chats)
         {
@@ -223,12 +222,12 @@ static class ChatsonHub
                         ["WaitTime"] = waiting.DefaultIfEmpty(TimeSpan.Zero).Max().ToString(@"hh\:mm\:ss"),
                         ["UtteranceLogging"] = false,
                     });
-                    return null;
+                    return;
 
                 case "GetChatReasons":
                     var file = Path.Combine(AppContext.BaseDirectory, "ChatsonHub.reasons.json");
                     Call(c, "OnChatReasons", JsonNode.Parse(File.ReadAllText(file)));
-                    return null;
+                    return;
 
                 case "SendChatUserInformation":
                     var session = new ChatSession
@@ -239,7 +238,7 @@ static class ChatsonHub
                     chats[session.Id] = session;
                     Log($"info {session.Name} {session.Email}");
                     Call(c, "OnChatUserInfoSave", session.Id);
-                    return null;
+                    return;
 
                 // The first message of a chat is the reason the user picked: the advisor takes the chat then.
                 case "SendMessage":
@@ -251,16 +250,16 @@ static class ChatsonHub
                     if (chat.Started)
                     {
                         Log($"user: {text}");
-                        return null;
+                        return;
                     }
                     if (!open) throw new InvalidOperationException("Chat is closed.");
                     Log($"chat {chat.Name}: {text}");
                     Start(chat);
-                    return null;
+                    return;
 
                 case "AcknowledgeAgentMessage":
                     Log($"ack {args.FirstOrDefault()}");
-                    return null;
+                    return;
 
                 default:
                     throw new InvalidOperationException($"'{method}' method could not be resolved.");
