@@ -89,12 +89,7 @@ namespace Android.Views
 
             public LayoutParams(int width, int height)
             {
-                Width = width;
-                Height = height;
             }
-
-            public int Width { get; set; }
-            public int Height { get; set; }
         }
 
         public int ChildCount => children.Count;
@@ -207,7 +202,7 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction { Done = 6, Go = 2, Send = 4 }
+    public enum ImeAction { Go = 2 }
 
     public class InputMethodManager : Java.Lang.Object
     {
