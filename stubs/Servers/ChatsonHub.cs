@@ -37,6 +37,7 @@ static class ChatsonHub
     {
         public DateTime LastSeen = DateTime.UtcNow;
         public int Requests;
+        public readonly CancellationTokenSource Aborted = new();
         readonly List<(long Id, string Json)> queue = new();
         long lastId;
         TaskCompletionSource signal = new(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -102,9 +103,14 @@ static class ChatsonHub
             app.MapMethods("/signalr/" + request, methods, (HttpContext http) => Receive(http, request));
         app.MapMethods("/signalr/start", methods, (HttpContext http) =>
             Find(http) == null ? Results.StatusCode(403) : Results.Text("{\"Response\":\"started\"}", "application/json"));
+        // An abort ends the connection's open stream or poll too: the client's Stop waits for that.
         app.MapMethods("/signalr/abort", methods, (HttpContext http) =>
         {
-            if (connections.TryRemove(http.Request.Query["connectionToken"].ToString(), out var c)) Gone(c);
+            if (connections.TryRemove(http.Request.Query["connectionToken"].ToString(), out var c))
+            {
+                c.Aborted.Cancel();
+                Gone(c);
+            }
             return Results.Ok();
         });
         app.MapPost("/signalr/send", (HttpRequest request) => Send(request.HttpContext));
@@ -132,7 +138,7 @@ static class ChatsonHub
         if (c == null) { http.Response.StatusCode = 403; return; }
         Interlocked.Increment(ref c.Requests);
         long.TryParse(http.Request.Query["messageId"], out var after);
-        using var ended = CancellationTokenSource.CreateLinkedTokenSource(http.RequestAborted, stopping);
+        using var ended = CancellationTokenSource.CreateLinkedTokenSource(http.RequestAborted, stopping, c.Aborted.Token);
         try
         {
             if (http.Request.Query["transport"] == "serverSentEvents")
@@ -149,7 +155,7 @@ static class ChatsonHub
                         await Write(http, "data: " + Envelope(cursor, messages) + "\n\n");
                         after = cursor;
                     }
-                    else if (await Task.WhenAny(changed, Task.Delay(TimeSpan.FromSeconds(KeepAlive), ended.Token)) != changed)
+                    else if (await Task.WhenAny(changed, Task.Delay(TimeSpan.FromSeconds(KeepAlive), ended.Token)) != changed && !ended.IsCancellationRequested)
                         await Write(http, "data: {}\n\n");
                 }
             }
