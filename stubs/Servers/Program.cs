@@ -7,6 +7,7 @@ switch (name)
 {
     case "relay": Relay.Map(app); break;
     case "chat": ChatServer.Map(app); break;
+    case "hub": ChatsonHub.Map(app); break;
     default:
         Console.Error.WriteLine("usage: Servers <server> [--urls http://127.0.0.1:PORT]");
         return 2;
