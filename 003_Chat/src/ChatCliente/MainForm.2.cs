@@ -113,7 +113,7 @@ namespace ChatCliente {
             // Only chat rows show the trash action, and only while Can("delete") allows it. Header
             // rows never do.
             list.CanTrash = i => i >= 0 && i < list.Items.Count && list.Items[i] is ConvItem && Can("delete");
-            list.TrashClicked += i => { var ii = (i >= 0 && i < list.Items.Count) ? list.Items[i] as ConvItem : null; if (ii != null) DeleteChat(ii.Id); };
+            list.TrashClicked += i => { var ii = (i >= 0 && i < list.Items.Count) ? list.Items[i] as ConvItem : null; if (ii != null) DoDelete(ii.Id); };
             // Seleccionar una cabecera pliega o despliega su grupo; seleccionar un
             // chat que no está abierto lo abre.
             list.SelectedIndexChanged += (s, e) => {
@@ -178,6 +178,7 @@ namespace ChatCliente {
             compose.Paint += (s, e) => { using (var p = new Pen(U.Line)) e.Graphics.DrawLine(p, 0, 0, compose.Width, 0); };
             bSend.Click += (s, e) => SendText();
             bAttach.Click += (s, e) => SendFile();
+            bTemplates.Click += OnTemplatesClick;
             // Enter sends and Shift+Enter falls through to a normal newline. SuppressKeyPress
             // keeps the Enter from also reaching the text box.
             input.KeyDown += (s, e) => { if (e.KeyCode == Keys.Return && !e.Shift) { e.SuppressKeyPress = true; SendText(); } };
@@ -223,20 +224,20 @@ namespace ChatCliente {
             bHeadTransfer.FlatAppearance.BorderColor = U.Blue;
             bHeadTransfer.FlatAppearance.MouseOverBackColor = U.BlueD;
             tips.SetToolTip(bHeadTransfer, "Transferir la conversación a otro compañero conectado");
-            bHeadTransfer.Click += (s, e) => Transfer();
+            bHeadTransfer.Click += (s, e) => DoTransfer();
             head.Controls.Add(bHeadTransfer);
             tips.SetToolTip(bTransfer, "Transferir la conversación a otro compañero conectado");
             tips.SetToolTip(bResolve, "Marcar la conversación como resuelta (deja de contar el tiempo de respuesta)");
             tips.SetToolTip(bEmail, "Enviar la conversación por correo electrónico");
             tips.SetToolTip(bDelete, "Borrar definitivamente esta conversación");
-            bTransfer.Click += (s, e) => Transfer();
-            sTransfer.Click += (s, e) => Transfer();
-            bResolve.Click += (s, e) => ToggleResolved();
-            sResolve.Click += (s, e) => ToggleResolved();
-            bEmail.Click += (s, e) => EmailChat("");
-            sEmail.Click += (s, e) => EmailChat("");
-            bDelete.Click += (s, e) => DeleteChat(activeId);
-            sDelete.Click += (s, e) => DeleteChat(activeId);
+            bTransfer.Click += (s, e) => DoTransfer();
+            sTransfer.Click += (s, e) => DoTransfer();
+            bResolve.Click += (s, e) => DoResolve();
+            sResolve.Click += (s, e) => DoResolve();
+            bEmail.Click += (s, e) => DoEmail("");
+            sEmail.Click += (s, e) => DoEmail("");
+            bDelete.Click += (s, e) => DoDelete(activeId);
+            sDelete.Click += (s, e) => DoDelete(activeId);
             // Abre el historial del cliente en la ficha, desplegándola si está plegada.
             sHistory.Click += (s, e) => { histOpen = true; if (PanelCollapsedNow) TogglePanel(); else { panelSig = null; RenderPanel(); } };
             cust.Controls.Add(custFull);
@@ -251,7 +252,7 @@ namespace ChatCliente {
             replyBar.Resize += (s, e) => LayoutReply();
             replyBar.Paint += (s, e) => { using (var p = new Pen(U.Line)) e.Graphics.DrawLine(p, 0, 0, replyBar.Width, 0); };
             lReply.LinkClicked += (s, e) => ShowReplyMenu();
-            lReplyNew.LinkClicked += (s, e) => SwitchReply(replyNewId);
+            lReplyNew.LinkClicked += (s, e) => SelectConv(replyNewId);
 
             // Docked controls are laid out from the last added to the first. That makes cust take
             // the full right edge, head and compose share the remaining width, and flow fill what
@@ -297,7 +298,7 @@ namespace ChatCliente {
             status.TextChanged += (s, e) => fitSearch();
             // The placeholder message needs a window handle, so it is sent once the handle exists
             // rather than in the constructor.
-            search.HandleCreated += (s, e) => SendMessage(search.Handle, 0x1501, new IntPtr(1), "Buscar por nombre, correo o teléfono");
+            search.HandleCreated += (s, e) => Native(() => SendMessage(search.Handle, 0x1501, new IntPtr(1), "Buscar por nombre, correo o teléfono") != IntPtr.Zero);
             // The list is rebuilt on every keystroke in the search box.
             search.TextChanged += (s, e) => RenderList();
             statusBar.Controls.Add(status);
@@ -305,7 +306,7 @@ namespace ChatCliente {
             statusBar.Controls.Add(bOnline);
             statusBar.Paint += (s, e) => { using (var p = new Pen(U.Line)) e.Graphics.DrawLine(p, 0, statusBar.Height - 1, statusBar.Width, statusBar.Height - 1); };
             tips.SetToolTip(bOnline, "Desconectado no recibes chats nuevos, avisos ni transferencias (los compañeros te ven desconectado)");
-            bOnline.Click += (s, e) => ToggleOnline();
+            bOnline.Click += (s, e) => ToggleOffline();
 
             // Here too the last added docks first: statusBar spans the whole top, left sits under
             // it, and chatPanel and empty fill the remainder.
@@ -333,11 +334,11 @@ namespace ChatCliente {
             // it shows the state that was actually applied.
             startupItem.Click += (s, e) => { Config.SetStartup(!startupItem.Checked); startupItem.Checked = Config.StartupEnabled; };
             tm.Items.Add(startupItem);
-            onlineItem.Click += (s, e) => ToggleOnline();
+            onlineItem.Click += (s, e) => ToggleOffline();
             tm.Items.Add(onlineItem);
             tm.Items.Add("Cerrar sesión", null, (s, e) => Logout());
             tm.Items.Add("-");
-            updItem.Click += async (s, e) => { await Updater.Apply(updInfo, this, true, StopAliveForExit); };
+            updItem.Click += OnUpdateClick;
             tm.Items.Add(updItem);
             tm.Items.Add(new ToolStripMenuItem("Versión " + Updater.Current) { Enabled = false });
             tm.Items.Add("-");
@@ -349,8 +350,10 @@ namespace ChatCliente {
             // The tray icon alternates between the alert and normal icons on each tick. Any other
             // icon, such as the offline one, is replaced by the alert icon.
             trayBlink.Tick += (s, e) => { tray.Icon = tray.Icon == icoAlert ? icoNormal : icoAlert; };
+            timer.Tick += OnSyncTimerTick;
+            updTimer.Tick += OnUpdateTimerTick;
 
-            ringForm.BAnswer.Click += (s, e) => AnswerRinging();
+            ringForm.BAnswer.Click += (s, e) => AcceptNext();
             ringForm.LLater.LinkClicked += (s, e) => { snoozeUntil = DateTime.Now.AddMinutes(2); UpdateRinging(); };
 
             // Update checks are scheduled from construction, independently of the boot timer
@@ -362,7 +365,7 @@ namespace ChatCliente {
             // A WinForms timer only ticks once the message loop is running, so Start runs after
             // the window has had a chance to show. The timer stops and disposes itself first, so
             // Start runs once.
-            boot.Tick += (s, e) => { boot.Stop(); boot.Dispose(); Start(); };
+            boot.Tick += (s, e) => { boot.Stop(); boot.Dispose(); ResumeSession(); };
             boot.Start();
         }
     }

@@ -188,7 +188,7 @@ namespace ChatCliente
                 ToolStripMenuItem it = new ToolStripMenuItem(ReplyName(c)
                     + (time != "" ? " · último mensaje " + time : "") + extra)
                     { Checked = id == activeId };
-                it.Click += delegate { SwitchReply(id); };
+                it.Click += delegate { SelectConv(id); };
                 replyMenu.Items.Add(it);
             }
             // The negative Y opens the menu above the label.

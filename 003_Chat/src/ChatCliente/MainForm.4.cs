@@ -202,91 +202,14 @@ namespace ChatCliente {
       custFull.ResumeLayout();
     }
 
-    // Busca los chats anteriores del cliente del chat activo
-    private async void LoadHistory(long id) {
-      // SIEMPRE quitar "cargando" al salir, incluso si el chat se cerró a la mitad
-      // (si no, ese cliente no volvía a pedirse nunca más)
-      try {
-      var actives = new HashSet<long>();
-      var list = new List<Dictionary<string, object>>();
-      // The body always ends in break, so it runs at most once. The loop only gives the early
-      // exits a break target.
-      for (int i = 0; i < 3; i++) {
-        var c = ConvOf(id); if ((object)c == null) break;
-        long oid; var ids = ConvIdsOf(c, out oid);
-        if ((object)ids == null) break;											// sin id web ni parejas todavía
-        string q = "sk=" + ids.Count + "&id=" + oid;
-        int[] chans = { ids.Contains((long)c["id"]) ? (int)(long)c["id"] : 0, 0 };
-        foreach (var k in ids.Where((long x) => x != (long)c["id"])) chans[k.ToString()[0] == '+' ? 1 : 0] = (int)k;
-        q += "&ch=" + chans[0] + "." + chans[1];
-        if (c["value"] != null) q += "&contact_id=" + U.L(c, "value");
-        var r = await api.Get("/my/convs/all" + (q[0] == 's' || i == 0 ? "?" : "&") + q);
-        // The user may have switched chats during the await. The result is then dropped, and
-        // finally still clears the loading flag.
-        if (activeId != id) break;
-        if (r == null) { break; }
-        // Solo los chats ANTERIORES a los que se ven en la conversación
-        var seen = ActiveIds();
-        foreach (var x in U.AO(r, "convs")) {
-          var xid = U.L(x, "id");
-          if (seen.Contains(xid)) continue;												// el mismo: no se repite
-          // Children whose parent is not on screen are left out, so chats passed to a colleague
-          // are not listed.
-          if (U.L(x, "parent_id") != 0 && !seen.Contains(U.L(x, "parent_id"))) continue;	// derivado a un compañero
-          merge(x); list.Add(x); actives.Add(xid);
-        }
-        break;
-      }
-      if (actives.Count > 0) {
-        long oid; ConvIdsOf((Dictionary<string, object>)convs[id], out oid);
-        long day = 24L * 3600000L, ts = U.L((Dictionary<string, object>)convs[id], "created_at");
-        foreach (var x in U.AO(await api.Get("/my/convs/all?ch=" + convOnly(actives) + (oid != 0 ? "&id=" + oid : ""))
-                                    ?? new Dictionary<string, object>(), "convs")) {
-          long xid = U.L(x, "id");
-          // Chats from the first query are skipped, and so are chats that fail byContact.
-          if (actives.Contains(xid) || !byContact(x)) continue;
-          long xts = U.L(x, "created_at"), ma = 0;
-          foreach (var m in U.AO(x, "messages"))
-            if (m.ContainsKey("at")) ma = Math.Max(ma, U.L(m, "at") != 0 ? U.L(m, "at") : xts);
-          // When oid is 0 there is no contact-level id. Then a chat is kept only if its latest
-          // message time, or its creation time if it has no message times, is within one day
-          // (86,400,000 ms) of the active chat's creation.
-          if (oid == 0 && Math.Abs((ma != 0 ? ma : xts) - ts) > day) continue;
-          merge(x); list.Add(x);
-        }
-      }
-      histories[id] = list;
-      // The list is stored even when it is empty, so the panel can show "Sin chats anteriores"
-      // instead of the loading text.
-      histOpen = true;
-      if (activeId == id) { panelSig = null; RenderPanel(); }
-      } finally {
-        histLoading.Remove(id);
-        if (activeId == id) { panelSig = null; RenderPanel(); }
-      }
-    }
-
     // Ir a un chat anterior en la conversación
     private void GoToChat(Dictionary<string, object> h) {
       var ctl = flow.Controls.Cast<Control>().FirstOrDefault((Control x) => x.Name == "conv" + U.L(h, "id"));
-      if (ctl == null) { ShowHistoryChat(h); return; }
+      if (ctl == null) { ShowPastChat(h); return; }
       var sb = flow.VerticalScroll;
       // ctl.Top is measured from the current scroll offset, so the scroll value is added to get
       // the absolute position.
       flow.AutoScrollPosition = new Point(0, sb.Value + ctl.Top);
-    }
-
-    // Un chat anterior que no está en la conversación: se trae y se abre su ventana
-    private async void ShowHistoryChat(Dictionary<string, object> h) {
-      long id = U.L(h, "id");
-      // If Reload fails, nothing opens.
-      if (!await Reload(id)) return;
-      var c = (Dictionary<string, object>)convs[id];
-      // The history row's status and subject replace what the reloaded chat holds.
-      c["status"] = U.S(h, "status");
-      c["subject"] = U.S(h, "subject");
-      if (U.S(h, "agent") != "") c["archived_by"] = U.S(h, "agent");	// quién lo cerró
-      ShowChat(c, null);
     }
 
     // Arranque oculto: se crea la ventana sin mostrarla
@@ -327,7 +250,7 @@ namespace ChatCliente {
 
     private static double IdleSeconds() {
       var li = new LastInput { cbSize = (uint)Marshal.SizeOf(typeof(LastInput)) };
-      if (!GetLastInputInfo(ref li)) return 0;
+      if (!Native(() => GetLastInputInfo(ref li))) return 0;
       // The subtraction is done in int and then cast to uint, so the elapsed time stays right when
       // the tick count wraps past int.MaxValue. For example, now 5000 and last input 2000 give 3.0
       // seconds. A failed call returns 0, which counts as not idle.
@@ -348,91 +271,11 @@ namespace ChatCliente {
       return frontIdle;
     }
 
-    // ¿Hay una versión nueva? En manual avisa también cuando no hay nada.
-    private async Task UpdateTick() {
-      if (selfUpdating || !(await api.Get("/me")).ContainsKey("version")) return;
-      var info = await Updater.SelfInfo();
-      // /me is queried again because ringing and the session may change during the SelfInfo await.
-      if (ringing.Count > 0 || selfUpdating || !(await api.Get("/me")).ContainsKey("version")) return;
-      if (info == null || info.Count == 0) {
-        if (manualCheck) { manualCheck = false; tray.ShowBalloonTip(3000, "Actualización", "No hay actualizaciones pendientes.", ToolTipIcon.Info); }
-        return;
-      }
-      // A series is Ver / 100000 in integer division. For example, 1234567 and 1299999 both give
-      // 12, so they are the same series.
-      int hotfix = Program.Ver(info[0]), installed = Program.Ver(Application.ProductVersion);
-      bool restart = info[1].ToLower() == "true";
-      // This one pair of series values is treated as the same series.
-      bool jump = hotfix / 100000 != installed / 100000 &&	// paso a otra serie
-                  !(hotfix / 100000 == 202611 && installed / 100000 == 202610);
-      // Manual checks, updates that need no restart, and series jumps don't wait for a good
-      // moment.
-      if (!manualCheck && restart && !jump && !GoodMomentToUpdate()) return;		// mientras no toque, espera a otros minutos
-      if (jump) { RestartForUpdate(); return; }										// serie nueva: no se actualiza en marcha
-      if (updReady != info[0]) {
-        string dest = Path.Combine(Path.GetTempPath(), CanWrite(Application.ExecutablePath) ? "chat-update.exe" : "chat-update-" + Environment.UserName + ".exe");
-        await Updater.SelfDownload(info[2], File.Exists(dest) ? File.ReadAllBytes(dest) : null, dest);
-      } else {
-        // This waits at most 5 × 500 ms = 2.5 s for the file to appear.
-        for (int i = 0; i < 5 && !File.Exists(updReady); i++) await Task.Delay(500);
-      }
-      if (!File.Exists(updReady)) manualCheck = false;														// no se pudo descargar: el aviso se muestra otro día
-      else if (restart) RestartForUpdate();
-      else {
-        if (!manualCheck) tray.ShowBalloonTip(5000, "Actualización", "Hay una actualización; se aplicará al cerrar " + U.App + ".", ToolTipIcon.Info);
-        manualCheck = false;
-      }
-    }
-
-    // Buscar una versión nueva (a mano o cada cierto número de ciclos)
-    private async Task CheckUpdate(bool manual) {
-      // The || chain short-circuits, so overdueCycles only counts automatic calls that pass the
-      // earlier guards. It checks on counts 0, 30, 60 and so on. Nothing runs before the first
-      // sync, while since is 0. Manual checks skip both of these rules.
-      if (updChecking || updReady != null || !updStub || (!manual && (overdueCycles++ % 30 != 0 || since == 0))) return;
-      if (!(await api.Get("/me")).ContainsKey("version")) return;
-      // This stops overlapping checks. It is reset in finally on every exit.
-      updChecking = true;
-      try {
-        var info = await Updater.SelfInfo();
-        if (info == null || info.Count == 0) return;
-        // ¿Una serie nueva? No se aplica en marcha: se reinicia
-        if (Program.Ver(info[0]) / 100000 != Program.Ver(Application.ProductVersion) / 100000 &&
-            !(Program.Ver(info[0]) / 100000 == 202611 && Program.Ver(Application.ProductVersion) / 100000 == 202610)) {
-          RestartForUpdate(); return;
-        }
-        if (info[1].ToLower() == "true" && !GoodMomentToUpdate()) return;	// mientras el usuario esté ocupado, espera a un hueco
-        if (updReady != info[0]) {
-          string dest = Path.Combine(Path.GetTempPath(), CanWrite(Application.ExecutablePath) ? "chat-update.exe" : "chat-update-" + Environment.UserName + ".exe");
-          await Updater.SelfDownload(info[2],
-            File.Exists(dest) ? File.ReadAllBytes(dest) : null, dest);
-        } else {
-          for (int i = 0; i < 5 && !File.Exists(updReady); i++) await Task.Delay(500);
-        }
-        if (File.Exists(updReady)) tray.ShowBalloonTip(5000, "Actualización",
-          "Hay una nueva versión descargada (" + updVer + "). Cuando no estorbe se instalará sola; para aplicarla ya, Ayuda → Buscar actualizaciones.", ToolTipIcon.Info);
-        else if (manual) tray.ShowBalloonTip(5000, "Actualización", "No he podido descargar la actualización. Reviso sola en un rato.", ToolTipIcon.Warning);
-      } catch (Exception e) { Program.LogError(e); if (manual) tray.ShowBalloonTip(5000, "Actualización", "No he podido comprobarlo ahora. Reviso sola en un rato.", ToolTipIcon.Warning); }
-      finally { updChecking = false; }
-    }
-
     // ¿Se puede escribir junto al ejecutable?
     private static bool CanWrite(string exe) {
       // Any exception, such as a denied write or a read-only folder, gives false.
       try { string z = exe + ".tmp"; File.WriteAllText(z, "");
             File.Delete(z); return true; } catch { return false; }
-    }
-
-    // Nueva serie: levantar la nueva y cerrarse
-    private async void RestartForUpdate() {
-      // Repeat calls are ignored once a restart is under way.
-      if (selfUpdating) return;
-      selfUpdating = true;
-      // quitting makes OnFormClosing close the app instead of hiding it in the tray.
-      try { quitting = true; Sounds.StopRing(); tray.Visible = false;	// sin el icono de la bandeja (se seguía viendo después de cerrar)
-        Updater.StartRestart(Application.ExecutablePath);
-        Close(); // OnFormClosing: desconexión → Swap → salir
-      } catch (Exception e) { Program.LogError(e); selfUpdating = false; quitting = false; }
     }
 
     // Actualiza la cola; si llega una solicitud nueva, avisa con pitido
@@ -449,7 +292,7 @@ namespace ChatCliente {
       // new.
       bool nuevo = list.Count(x => signupsSeen.Add(U.L(x, "id"))) > 0;
       if (signupForm == null)
-        signupForm = new SignupForm { Decide = DecideSignup };
+        signupForm = new SignupForm { Decide = Decide };
       if (nuevo) {
         if (!cfg.Muted) Sounds.Ping();
         // The window shows the head of the list, which isn't necessarily the new item.
@@ -459,60 +302,18 @@ namespace ChatCliente {
       }
     }
 
-    // El usuario decide en la ventana: esperar a terminar antes
-    // de mostrar el siguiente (UpdateSignups está bloqueado mientras busy)
-    private async void DecideSignup(Dictionary<string, object> item, string action) {
-      AudioStop();
-      signupBusy = true;
-      try {
-        var r = await Task.Run(() => api.Post("/signups/" + U.L(item, "id") + "/" + action, null));
-        signups = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(signups,
-                    delegate (Dictionary<string, object> x) { return U.L(x, "id") != U.L(item, "id"); }));
-        // The id is forgotten, so if the server sends it again it counts as new.
-        signupsSeen.Remove(U.L(item, "id"));
-        if (r.ContainsKey("agent") && r["agent"] is Dictionary<string, object> && (long)((Dictionary<string, object>)r["agent"])["id"] == 1 &&
-            Program.FirstInFamily(Environment.UserName) && agenteAviso != "rechazada")
-          ShowAgente(false);
-      } finally {
-        signupBusy = false;
-        if (signupForm != null && signupForm.Visible) {
-          // This runs in finally, so it also runs when the post failed and the item is still in
-          // signups. Filtering by id keeps the same request from being shown again.
-          var next = signups.FirstOrDefault((Dictionary<string, object> x) => U.L(x, "id") != U.L(item, "id"));
-          if (next != null) signupForm.ShowItem(next, signups.Count);
-        } else if (signups.Count > 0) UpdateSignups(signups);
-      }
-    }
-
     // Traer la ventana a primer plano (desde el icono de la bandeja)
     private void ShowMain() {
       startHidden = false;
       if (!ShowInTaskbar) ShowInTaskbar = true;
       Show();
-      if (WindowState == FormWindowState.Minimized || IsIconic(Handle)) {
+      if (WindowState == FormWindowState.Minimized || Native(() => IsIconic(Handle))) {
         // Restoring through Win32 also covers a window that is iconic while WindowState disagrees.
-        ShowWindow(Handle, 9);    // SW_RESTORE
+        Native(() => ShowWindow(Handle, 9));    // SW_RESTORE
         WindowState = FormWindowState.Normal;
       }
       Activate();
-      SetForegroundWindow(Handle);
-    }
-
-    // Login → sesión → bucle de sincronización
-    private async void Start() {
-      timer.Start();
-      // Esperar a que la primera sincronización termine o falle
-      Task syncTask = Sync();
-      // Si tarda más de 8 s, ofrecer reintentar
-      var quick = Task.Delay(8000);
-      var any = await Task.WhenAny(syncTask, quick);
-      // The 8-second race only decides whether the dialog appears. syncTask keeps running either
-      // way.
-      if (any == quick) {
-        new Dialog("Reintentando", "Buscando cliente...", null,
-          new[] { new Dialog.Opt("Reintentar", true), new Dialog.Opt("Cancelar", false) }).ShowDialog();
-        Sync();
-      }
+      Native(() => SetForegroundWindow(Handle));
     }
 
     // Mostrar la ventana en la pantalla de inicio de sesión (misma ventana, sin duplicados)
@@ -528,7 +329,7 @@ namespace ChatCliente {
       WindowState = FormWindowState.Normal;
       using (var lf = new LoginForm(cfg) { }) {
         if (error != null) lf.LErr.Text = error;
-        lf.BOk.Click += (o, e) => { };
+        lf.BOk.Click += (o, e) => OnLoginClick(lf);
         if (lf.ShowDialog() != DialogResult.OK) {
           // quitting makes the close exit the app instead of going to the tray.
           quitting = true;
@@ -559,13 +360,6 @@ namespace ChatCliente {
       } else ShowMain();
       timer.Start();
       Sync();
-    }
-
-    // Cerrar sesión y volver al login
-    private async void Logout() {
-      Sounds.StopRing();
-      try { await Task.Run(() => api.Post("/me/offline", null)); } catch { }
-      Program.Restart(false);
     }
 
     // ¿Puede este agente usar una función? (perms del servidor; respaldo por rol)

@@ -229,7 +229,7 @@ namespace ChatCliente {
             if (id != activeId) { MessageBox.Show(this, msg, "Contesta por correo", MessageBoxButtons.OK, MessageBoxIcon.Information); return; }
             msg += text != "" ? "\n¿Abrirlo ahora con lo que has escrito?" : "\n¿Abrirlo ahora?";
             if (MessageBox.Show(this, msg, "Contesta por correo", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
-                EmailChat(text);
+                DoEmail(text);
         }
 
         // plantillas --------------------------------------------
@@ -255,20 +255,20 @@ namespace ChatCliente {
             }
         }
 
-        void ResolvedClick1(object s, EventArgs e) { ToggleResolved(); }
-        void ResolvedClick2(object s, EventArgs e) { ToggleResolved(); }
+        void ResolvedClick1(object s, EventArgs e) { DoResolve(); }
+        void ResolvedClick2(object s, EventArgs e) { DoResolve(); }
 
-        void EmailClick1(object s, EventArgs e) { EmailChat(""); }
-        void EmailClick2(object s, EventArgs e) { EmailChat(""); }
+        void EmailClick1(object s, EventArgs e) { DoEmail(""); }
+        void EmailClick2(object s, EventArgs e) { DoEmail(""); }
 
-        void DeleteClick1(object s, EventArgs e) { DeleteChat(activeId); }
-        void DeleteClick2(object s, EventArgs e) { DeleteChat(activeId); }
+        void DeleteClick1(object s, EventArgs e) { DoDelete(activeId); }
+        void DeleteClick2(object s, EventArgs e) { DoDelete(activeId); }
 
         void ListMeasureItem(object s, MeasureItemEventArgs e) {
             e.ItemHeight = e.Index >= 0 && e.Index < list.Items.Count && list.Items[e.Index] is HeaderItem ? U.P(28) : U.P(58);
         }
         bool CanDeleteItem(int i) { return i >= 0 && i < list.Items.Count && list.Items[i] is ConvItem && Can("delete"); }
-        void DeleteItem(int i) { ConvItem it = i >= 0 && i < list.Items.Count ? (list.Items[i] as ConvItem) : null; if (it != null) DeleteChat(it.Id); }
+        void DeleteItem(int i) { ConvItem it = i >= 0 && i < list.Items.Count ? (list.Items[i] as ConvItem) : null; if (it != null) DoDelete(it.Id); }
         void ListSelectedIndexChanged(object s, EventArgs e) {
             // Selection changes raised while RenderList rebuilds the list are ignored.
             if (renderingList) return;
@@ -318,8 +318,8 @@ namespace ChatCliente {
             TextRenderer.DrawText(g, stripHistCount > 9 ? "9+" : "" + stripHistCount, sHistoryCount.Font, r, Color.White,
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
         }
-        void TransferClick1(object s, EventArgs e) { Transfer(); }
-        void TransferClick2(object s, EventArgs e) { Transfer(); }
-        void TransferClick3(object s, EventArgs e) { Transfer(); }
+        void TransferClick1(object s, EventArgs e) { DoTransfer(); }
+        void TransferClick2(object s, EventArgs e) { DoTransfer(); }
+        void TransferClick3(object s, EventArgs e) { DoTransfer(); }
     }
 }

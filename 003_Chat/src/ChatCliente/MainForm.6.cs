@@ -38,7 +38,7 @@ partial class MainForm : Form
 
     private void OnBotsLinkClicked(object s, LinkLabelLinkClickedEventArgs e) { ShowReplyMenu(); }
 
-    private void OnReplyNewClicked(object s, LinkLabelLinkClickedEventArgs e) { SwitchReply(replyNewId); }
+    private void OnReplyNewClicked(object s, LinkLabelLinkClickedEventArgs e) { SelectConv(replyNewId); }
 
     /// <summary>
     /// Re-applies the panel state when the width differs from the scaled collapsed (44) or expanded
@@ -63,7 +63,7 @@ partial class MainForm : Form
 
     private void OnStatusBarPaint(object s, PaintEventArgs e) { using (var p = new Pen(U.Line)) { e.Graphics.DrawLine(p, 0, statusBar.Height - 1, statusBar.Width, statusBar.Height - 1); } }
 
-    private void OnOnlineClick(object s, EventArgs e) { ToggleOnline(); }
+    private void OnOnlineClick(object s, EventArgs e) { ToggleOffline(); }
 
     private void OnTrayDoubleClick(object s, EventArgs e) { ShowMain(); }
 
@@ -82,7 +82,7 @@ partial class MainForm : Form
     /// </summary>
     private void OnStartupClick(object s, EventArgs e) { Config.SetStartup(!startupItem.Checked); startupItem.Checked = Config.StartupEnabled; }
 
-    private void OnStatusToggleClick(object s, EventArgs e) { ToggleOnline(); }
+    private void OnStatusToggleClick(object s, EventArgs e) { ToggleOffline(); }
 
     private void OnLogoutClick(object s, EventArgs e) { Logout(); }
 
@@ -92,7 +92,7 @@ partial class MainForm : Form
 
     private void OnBlinkTick(object s, EventArgs e) { tray.Icon = tray.Icon == icoAlert ? icoNormal : icoAlert; }
 
-    private void OnAnswerClick(object s, EventArgs e) { AnswerRinging(); }
+    private void OnAnswerClick(object s, EventArgs e) { AcceptNext(); }
 
     private void OnSnoozeClicked(object s, LinkLabelLinkClickedEventArgs e) { snoozeUntil = DateTime.Now.AddMinutes(2); UpdateRinging(); }
 

@@ -180,7 +180,7 @@ namespace ChatCliente
                 ApplyOnlineUi();
                 try
                 {
-                    await Task.Run(() => SendOffline());
+                    await Task.Run(() => PostOffline());
                 }
                 catch
                 {
@@ -243,7 +243,7 @@ namespace ChatCliente
         {
             try
             {
-                await LoadThread(id);
+                await Reload(id);
             }
             catch (ApiException)
             {

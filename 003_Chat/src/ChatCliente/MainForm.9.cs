@@ -178,7 +178,7 @@ namespace ChatCliente
         {
             long id = activeId;
             if (id == 0 || !convs.TryGetValue(id, out var cc)) return;
-            var ids = ActionIds().Reverse().ToList();
+            var ids = Enumerable.Reverse(ActionIds()).ToList();
             using (var form = new TransferForm(agents, U.L(cc, "assigned_to"), U.L(me, "id")))
             {
                 if (form.ShowDialog(this) != DialogResult.OK || form.Agents.SelectedItem == null) return;

@@ -335,3 +335,21 @@ namespace ChatCliente {
         }
     }
 }
+
+namespace ChatCliente {
+    internal static class Program {
+        [STAThread]
+        static void Main(string[] args) {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.ThreadException += (s, e) => LogError(e.Exception);
+            Application.Run(new MainForm(args.Contains("--minimized")) { JustUpdated = args.Contains("--updated") });
+        }
+
+        // Los fallos que no se muestran al usuario quedan en errores.log, junto a los ajustes.
+        public static void LogError(Exception e) {
+            try { System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Config.File), "errores.log"), DateTime.Now.ToString("s") + " " + e + Environment.NewLine); }
+            catch { }
+        }
+    }
+}
