@@ -152,7 +152,7 @@ namespace ChatCliente
 
         public static Release Check(string server, string current, string channel)
         {
-            var r = new Api { Base = server }.Get("/update" + (channel != null ? "?channel=" + Uri.EscapeDataString(channel) : ""));
+            var r = new Api { Base = server }.Get("/updates/latest" + (channel != null ? "?channel=" + Uri.EscapeDataString(channel) : ""));
             Version nv, cv;
             if (!Version.TryParse(U.S(r, "version"), out nv) || !Version.TryParse(current, out cv) || nv <= cv) return null;
             return new Release { VersionText = U.S(r, "version"), Url = U.S(r, "url") };
