@@ -5,6 +5,7 @@ var app = WebApplication.CreateBuilder(args.Skip(1).ToArray()).Build();
 app.UseWebSockets();
 switch (name)
 {
+    case "agent": AgentServer.Map(app); break;
     default:
         Console.Error.WriteLine("usage: Servers <server> [--urls http://127.0.0.1:PORT]");
         return 2;
