@@ -179,6 +179,8 @@ namespace ChatCliente
             activeId = id;
             thread.Clear(); histOpen = false; panelSig = null;
             ClearRows();
+            // Mono no coloca un panel oculto: se le da el sitio del aviso antes de mostrarlo.
+            if (!chatPanel.Visible) chatPanel.Bounds = empty.Bounds;
             chatPanel.Visible = true; empty.Visible = false;
             foreach (long x in PersonIds(id)) unread.Remove(x);
             RenderHead();
