@@ -25,7 +25,7 @@
 //   Customer side (no sign-in): POST /customer/messages {name, email, phone, channel (web | whatsapp | facebook),
 //        body, lang, country, page_url, answers [{label, value}]} -> {conversation, message}; continues the
 //        person's last chat on that channel, or starts one. POST /customer/typing {id, typing}.
-//        GET /customer/messages?id=N -> {conversation, messages} (without the team's system notes).
+//        GET /customer/messages?id=N -> {conversation, messages (without the team's notes), typing (an agent is)}.
 //   Updates (no sign-in): the newest "<name>-<version>.exe" in the folder --updates (default ./updates).
 //        GET /updates/latest -> {version, name, size, sha256, url} (version "" when none); GET /updates/file/{name}.
 using System.Security.Cryptography;
@@ -161,7 +161,8 @@ static class AgentServer
         On(app, "GET", "/customer/messages", r =>
         {
             var c = Find(long.TryParse(r.H.Request.Query["id"], out var n) ? n : 0);
-            return new { conversation = c, messages = msgs.Where(m => m.ConversationId == c.Id && m.Direction != "system") };
+            return new { conversation = c, messages = msgs.Where(m => m.ConversationId == c.Id && m.Direction != "system"),
+                typing = typing.Any(t => t.Key.Conv == c.Id && t.Key.By != 0 && Clock() - t.Value < 6000) };
         }, false);
         app.MapGet("/files/{id}/{name}", (long id, string name) =>
         {
