@@ -15,7 +15,8 @@
 //   POST /conversations/{id}/email {to: "a@b.c,d@e.f", intro} -> {sent[], failed[]} (an address on .invalid fails)
 //   POST /conversations/{id}/typing {typing: bool}.  DELETE /conversations/{id}
 //   GET /conversations/{id}/thread -> {conversations, messages} (the person's open chats), /messages ->
-//        {conversation, messages}, /history -> {history} (the person's other chats)
+//        {conversation, messages}, /history -> {history [{id, channel, status, created_at,
+//        updated_at, assigned_to, agent, subject}]} (the person's other chats, newest first)
 //   POST /conversations/{id}/messages {body}; POST /conversations/{id}/files (multipart, field "file");
 //   POST /messages/{id} {body} (edit); DELETE /messages/{id}: each -> {conversation, message}
 //   GET /files/{id}/{name}: an uploaded file, at the message's media_url
@@ -24,7 +25,7 @@
 //   POST /signups {name, email, password} (no sign-in); POST /signups/{id} {action: enable | reject} -> {signups}
 //   Customer side (no sign-in): POST /customer/messages {name, email, phone, channel (web | whatsapp | facebook),
 //        body, lang, country, page_url, answers [{label, value}]} -> {conversation, message}; continues the
-//        person's last chat on that channel, or starts one. POST /customer/typing {id, typing}.
+//        person's open chat on that channel, or starts one (after a resolved one, a new chat). POST /customer/typing {id, typing}.
 //        GET /customer/messages?id=N -> {conversation, messages (without the team's notes), typing (an agent is)}.
 //   Updates (no sign-in): the newest "<name>-<version>.exe" in the folder --updates (default ./updates).
 //        GET /updates/latest -> {version, name, size, sha256, url} (version "" when none); GET /updates/file/{name}.
@@ -133,7 +134,11 @@ static class AgentServer
         On(app, "GET", "/conversations/{id}/history", r =>
         {
             var c = Find(r.Id);
-            return new { history = Person(c).Where(x => x != c && x.Status != "open").OrderByDescending(x => x.CreatedAt) };
+            return new { history = Person(c).Where(x => x != c && x.Status != "open").OrderByDescending(x => x.CreatedAt).Select(x => new
+            {
+                x.Id, x.Channel, x.Status, x.CreatedAt, x.UpdatedAt, x.AssignedTo, agent = NameOf(x.AssignedTo),
+                subject = msgs.FirstOrDefault(m => m.ConversationId == x.Id && m.Direction == "in")?.Body ?? ""
+            }) };
         });
         On(app, "POST", "/conversations/{id}/messages", r =>
         {
@@ -449,7 +454,7 @@ static class AgentServer
         string channel = r.S("channel") == "" ? "web" : r.S("channel"), email = r.S("email"), phone = r.S("phone");
         if (channel is not ("web" or "whatsapp" or "facebook")) throw new Fail(400, "Canal desconocido.");
         if (r.S("body") == "") throw new Fail(400, "Escribe un mensaje.");
-        var c = convs.Where(x => x.Channel == channel && x.Status != "closed" &&
+        var c = convs.Where(x => x.Channel == channel && x.Status == "open" &&
                 ((email != "" && x.Email == email) || (phone != "" && x.Phone == phone) || (email == "" && phone == "" && x.Name == r.S("name"))))
             .OrderByDescending(x => x.CreatedAt).FirstOrDefault();
         bool fresh = c == null;
@@ -462,7 +467,6 @@ static class AgentServer
                     { ["label"] = new Req { Body = a }.S("label"), ["value"] = new Req { Body = a }.S("value") }).ToList();
             convs.Add(c);
         }
-        c.Status = "open";
         Typing(c.Id, 0, false);
         var m = Add(c, "in", r.S("body"));
         c.LastCustomerAt = m.CreatedAt;
