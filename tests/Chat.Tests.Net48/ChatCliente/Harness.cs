@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -52,11 +53,19 @@ namespace ChatClienteTests
             return U.L(r["conversation"] as Dictionary<string, object>, "id");
         }
 
-        internal static Api Agent(string email, string password)
+        // Signs an agent in, with the code the server "mails" to its console when it asks for one.
+        internal Api Agent(string email, string password)
         {
             var a = new Api { Base = Url };
-            a.Token = U.S(a.Post("/auth/login", new Dictionary<string, object> { { "email", email }, { "password", password }, { "code", "" } }), "token");
+            Func<string, Dictionary<string, object>> login = code => a.Post("/auth/login", new Dictionary<string, object> { { "email", email }, { "password", password }, { "code", code } });
+            try { a.Token = U.S(login(""), "token"); }
+            catch (ApiException e) when (e.Status == 428) { Thread.Sleep(300); a.Token = U.S(login(Code(email)), "token"); }
             return a;
+        }
+
+        public string Code(string email)
+        {
+            return Regex.Matches(Output, "Para: " + Regex.Escape(email) + @" .* Tu código es (\d+)").Cast<Match>().Last().Groups[1].Value;
         }
     }
 
@@ -120,7 +129,7 @@ namespace ChatClienteTests
             t.Start();
         }
 
-        public static void Answer(DialogResult r) { OnDialog(f => f.Modal, f => f.DialogResult = r); }
+        public static void Answer(DialogResult r) { OnDialog(f => f.GetType().Name.Contains("MessageBox"), f => f.DialogResult = r); }
 
         public static IEnumerable<T> Find<T>(Control root) where T : Control
         {
@@ -132,11 +141,11 @@ namespace ChatClienteTests
         }
 
         // The client as Program starts it, for an agent whose session was remembered.
-        public static MainForm Open(string email, string password)
+        public static MainForm Open(AgentServerFixture srv, string email, string password, string emojis = "")
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Config.File = Path.Combine(Path.GetTempPath(), "chatcliente-" + Guid.NewGuid().ToString("N"), "config.json");
-            new Config { Server = AgentServerFixture.Url, Email = email, Token = AgentServerFixture.Agent(email, password).Token }.Save();
+            new Config { Server = AgentServerFixture.Url, Email = email, Token = srv.Agent(email, password).Token, Emojis = emojis }.Save();
             var f = new MainForm(false);
             f.Show();
             Until(() => Get<Dictionary<string, object>>(f, "me") != null && !Get<bool>(f, "firstSync"));

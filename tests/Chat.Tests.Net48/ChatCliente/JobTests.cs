@@ -29,12 +29,12 @@ namespace ChatClienteTests
         [Fact]
         public void SignInShowsWrongPasswordAsksTheCodeAndIsRememberedAtTheNextStart()
         {
-            var f = Open("luis@example.com", "luis123");
+            var f = Open(srv, "luis@example.com", "luis123");
             try
             {
                 Assert.Equal("Correo o contraseña incorrectos.", LoginAs(f, "ana@example.com", "mal").LErr.Text);
                 OnDialog(d => d.Text == "Código de verificación" && srv.Output.Contains("Para: ana@example.com"),
-                    d => { Find<TextBox>(d).First().Text = Regex.Matches(srv.Output, @"Tu código es (\d+)").Cast<Match>().Last().Groups[1].Value; d.DialogResult = DialogResult.OK; });
+                    d => { Find<TextBox>(d).First().Text = srv.Code("ana@example.com"); d.DialogResult = DialogResult.OK; });
                 var lf = LoginAs(f, "ana@example.com", "ana123");
                 Assert.Equal(DialogResult.OK, lf.DialogResult);
                 Assert.Equal("Ana", U.S(Get<Dictionary<string, object>>(f, "me"), "name"));
@@ -49,7 +49,7 @@ namespace ChatClienteTests
         [Fact]
         public void NewChatRingsLaterSilencesItAndAnswerTakesIt()
         {
-            var f = Open("luis@example.com", "luis123");
+            var f = Open(srv, "luis@example.com", "luis123");
             try
             {
                 long id = AgentServerFixture.Customer("Ringo", "¿Hay alguien?");
@@ -66,6 +66,218 @@ namespace ChatClienteTests
                 Assert.Equal("mine", Call(f, "GroupOf", Convs(f)[Get<long>(f, "activeId")]));
             }
             finally { Quit(f); }
+        }
+
+        static List<Dictionary<string, object>> Thread(MainForm f, long id) { return Get<Dictionary<long, List<Dictionary<string, object>>>>(f, "msgs")[id]; }
+        static Dictionary<string, object> CustomerView(long id) { return new Api { Base = AgentServerFixture.Url }.Get("/customer/messages?id=" + id); }
+
+        // Opens a chat by selecting the person's row in the list, as a click does; returns the chat opened.
+        static long Select(MainForm f, long id)
+        {
+            var list = Get<ListBox>(f, "list");
+            Func<object, bool> row = i => i.GetType().Name == "ConvItem" && Get<List<long>>(i, "Ids").Contains(id);
+            Until(() => list.Items.Cast<object>().Any(row));
+            list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(i => row(i));
+            Until(() => Get<long>(f, "activeId") != 0 && Get<Control>(f, "flow").Controls.Count > 0);
+            return Get<long>(f, "activeId");
+        }
+
+        [Fact]
+        public void OpenChatSendsTextAndFilesAndShowsTypingBothWays()
+        {
+            long id = AgentServerFixture.Customer("Olga", "Necesito ayuda", email: "olga@example.es");
+            var f = Open(srv, "luis@example.com", "luis123", "😀 👍");
+            try
+            {
+                Assert.Equal(new[] { "😀", "👍" }, Emoji.Recent);
+                Select(f, id);
+                var flow = Get<Control>(f, "flow");
+                Assert.Contains(flow.Controls.Cast<Control>(), c => c.Name == "msg" + U.L(Thread(f, id)[0], "id"));
+                var input = Get<TextBox>(f, "input");
+                input.Text = "Buenos dias";
+                Until(() => U.B(CustomerView(id), "typing"));
+                Get<Button>(f, "bSend").PerformClick();
+                Until(() => input.Text == "" && U.A(CustomerView(id), "messages").Any(m => U.S(m, "body") == "Buenos dias"));
+                string file = Path.Combine(Path.GetTempPath(), "nota-" + id + ".txt");
+                File.WriteAllText(file, "hola");
+                Call(flow, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                Until(() => Thread(f, id).Any(m => U.S(m, "media_name") == Path.GetFileName(file)));
+                new Api { Base = AgentServerFixture.Url }.Post("/customer/typing", new Dictionary<string, object> { { "id", id }, { "typing", true } });
+                Until(() => flow.Controls.Cast<Control>().Any(c => c.Name == "typing"));
+            }
+            finally { Quit(f); }
+        }
+
+        [Fact]
+        public void TemplatesAreInsertedAndManaged()
+        {
+            long id = AgentServerFixture.Customer("Teresa", "Hola");
+            var f = Open(srv, "pablo@example.com", "pablo123");
+            try
+            {
+                Select(f, id);
+                Call(f, "ShowTemplatesMenu");
+                var menu = Get<ContextMenuStrip>(f, "templatesMenu");
+                menu.Items.Cast<ToolStripItem>().First(i => i.Text == "Saludo").PerformClick();
+                Assert.StartsWith("Hola Teresa, soy Pablo.", Get<TextBox>(f, "input").Text);
+                OnDialog(d => d is TemplatesForm, d =>
+                {
+                    Get<TextBox>(d, "title").Text = "Horario"; Get<TextBox>(d, "body").Text = "De 9 a 19";
+                    Call(d, "Save");
+                    Get<TextBox>(d, "body").Text = "De 9 a 20";
+                    Call(d, "Save");
+                    d.Close();
+                });
+                Call(f, "ManageTemplates");
+                Assert.Equal("De 9 a 20", U.S(Get<List<Dictionary<string, object>>>(f, "templates").Single(t => U.S(t, "title") == "Horario"), "body"));
+                OnDialog(d => d is TemplatesForm, d =>
+                {
+                    var list = Find<ListBox>(d).First();
+                    list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "Horario");
+                    Answer(DialogResult.Yes);
+                    Call(d, "Delete");
+                    d.Close();
+                });
+                Call(f, "ManageTemplates");
+                Assert.DoesNotContain(Get<List<Dictionary<string, object>>>(f, "templates"), t => U.S(t, "title") == "Horario");
+            }
+            finally { Quit(f); }
+        }
+
+        [Fact]
+        public void OwnMessageIsEditedAndDeleted()
+        {
+            long id = AgentServerFixture.Customer("Eva", "Hola");
+            var f = Open(srv, "luis@example.com", "luis123");
+            try
+            {
+                Select(f, id);
+                Get<TextBox>(f, "input").Text = "Precio 10";
+                Call(f, "SendText");
+                Until(() => Thread(f, id).Any(m => U.S(m, "direction") == "out"));
+                var mine = Thread(f, id).Last(m => U.S(m, "direction") == "out");
+                OnDialog(d => d is EditMessageForm, d => { ((EditMessageForm)d).Body.Text = "Precio 12"; d.DialogResult = DialogResult.OK; });
+                Call(f, "EditMessage", mine, false);
+                Until(() => U.A(CustomerView(id), "messages").Any(m => U.S(m, "body") == "Precio 12"));
+                Answer(DialogResult.Yes);
+                Call(f, "DeleteMessage", Thread(f, id).Last(m => U.S(m, "direction") == "out"), false);
+                Until(() => U.L(Thread(f, id).Single(m => U.L(m, "id") == U.L(mine, "id")), "deleted") != 0);
+            }
+            finally { Quit(f); }
+        }
+
+        [Fact]
+        public void ChatIsResolvedReopenedEmailedTransferredAndDeleted()
+        {
+            long id = AgentServerFixture.Customer("Hugo", "Hola", email: "hugo@example.es");
+            srv.Agent("pablo@example.com", "pablo123").Get("/sync?since=0");
+            var f = Open(srv, "ana@example.com", "ana123");
+            try
+            {
+                Select(f, id);
+                Call(f, "DoResolve");
+                Until(() => U.S(Ui.Convs(f)[id], "status") == "resolved");
+                Call(f, "DoResolve");
+                Until(() => U.S(Ui.Convs(f)[id], "status") == "open");
+                OnDialog(d => d is EmailForm, d => d.DialogResult = DialogResult.OK);
+                Call(f, "DoEmail", "");
+                Until(() => srv.Output.Contains("Para: hugo@example.es · Asunto: Tu conversación"));
+                OnDialog(d => d is TransferForm, d =>
+                {
+                    var agents = ((TransferForm)d).Agents;
+                    agents.SelectedItem = agents.Items.Cast<TransferForm.AgentItem>().First(a => a.Id == 4);
+                    d.DialogResult = DialogResult.OK;
+                });
+                Call(f, "DoTransfer");
+                Until(() => U.L(Ui.Convs(f)[id], "assigned_to") == 4);
+                Answer(DialogResult.Yes);
+                Call(f, "DoDelete", id);
+                Until(() => !Ui.Convs(f).ContainsKey(id));
+                Assert.Equal(404, Assert.Throws<ApiException>(() => srv.Agent("ana@example.com", "ana123").Get("/conversations/" + id + "/messages")).Status);
+            }
+            finally { Quit(f); }
+        }
+
+        [Fact]
+        public void ReplySwitchesBetweenThePersonsChatsAndAPastChatOpens()
+        {
+            long web = AgentServerFixture.Customer("Paco", "Hola por web", email: "paco@example.es");
+            var luis = srv.Agent("luis@example.com", "luis123");
+            luis.Post("/conversations/" + web + "/resolve", null);
+            long again = AgentServerFixture.Customer("Paco", "Otra vez", email: "paco@example.es");
+            long wa = AgentServerFixture.Customer("Paco", "Y por WhatsApp", "whatsapp", "paco@example.es", "+34 611 222 333");
+            var f = Open(srv, "luis@example.com", "luis123");
+            try
+            {
+                long other = Select(f, again) == wa ? again : wa;
+                Call(f, "SelectConv", other);
+                Until(() => Get<long>(f, "activeId") == other && Get<Dictionary<long, List<Dictionary<string, object>>>>(f, "histories").ContainsKey(other));
+                StringAssert(Get<LinkLabel>(f, "lReply").Text, "Respondes por " + (other == wa ? "WhatsApp" : "Web"));
+                var past = Get<Dictionary<long, List<Dictionary<string, object>>>>(f, "histories")[other].Single(h => U.L(h, "id") == web);
+                string shown = null;
+                OnDialog(d => d.Text.StartsWith("Chat anterior"), d => { shown = Find<TextBox>(d).First().Text; d.Close(); });
+                Call(f, "ShowPastChat", past);
+                Until(() => shown != null);
+                Assert.Contains("Hola por web", shown);
+            }
+            finally { Quit(f); }
+        }
+
+        static void StringAssert(string text, string start) { Assert.StartsWith(start, text); }
+
+        [Fact]
+        public void AgentGoesOfflineAndOnline()
+        {
+            var f = Open(srv, "marta@example.com", "marta123");
+            var luis = srv.Agent("luis@example.com", "luis123");
+            Func<bool> online = () => U.B(U.A(luis.Get("/sync?since=0"), "agents").Single(a => U.L(a, "id") == 3), "online");
+            try
+            {
+                Assert.True(online());
+                Call(f, "ToggleOffline");
+                Until(() => !online());
+                Assert.Equal("⏻ Conectarme", Get<Button>(f, "bOnline").Text);
+                Call(f, "ToggleOffline");
+                Until(online);
+            }
+            finally { Quit(f); }
+        }
+
+        [Fact]
+        public void SignupIsApproved()
+        {
+            new Api { Base = AgentServerFixture.Url }.Post("/signups", new Dictionary<string, object> { { "name", "Nora" }, { "email", "nora@example.com" }, { "password", "nora123" } });
+            var f = Open(srv, "ana@example.com", "ana123");
+            try
+            {
+                Until(() => Get<SignupForm>(f, "signupForm") != null && Get<SignupForm>(f, "signupForm").Visible);
+                var form = Get<SignupForm>(f, "signupForm");
+                while (U.S(form.Item, "name") != "Nora") { form.Decide(form.Item, "reject"); Until(() => !Get<bool>(f, "signupBusy")); }
+                form.Decide(form.Item, "enable");
+                Until(() => !Get<bool>(f, "signupBusy"));
+                Assert.NotEqual("", srv.Agent("nora@example.com", "nora123").Token);
+            }
+            finally { Quit(f); }
+        }
+
+        [Fact]
+        public void LogoutReturnsToSignInAndQuitGoesOffline()
+        {
+            var f = Open(srv, "luis@example.com", "luis123");
+            var api = Get<Api>(f, "api");
+            string token = api.Token;
+            OnDialog(d => d is LoginForm, d => d.DialogResult = DialogResult.Cancel);
+            Call(f, "Logout");
+            Until(() => f.IsDisposed || !f.Visible);
+            Assert.Equal("", Config.Load().Token);
+            Assert.Equal(401, Assert.Throws<ApiException>(() => new Api { Base = AgentServerFixture.Url, Token = token }.Get("/me")).Status);
+            Quit(f);
+
+            var g = Open(srv, "marta@example.com", "marta123");
+            Get<NotifyIcon>(g, "tray").ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Salir").PerformClick();
+            Until(() => g.IsDisposed || !g.Visible);
+            Assert.False(U.B(U.A(srv.Agent("luis@example.com", "luis123").Get("/sync?since=0"), "agents").Single(a => U.L(a, "id") == 3), "online"));
+            Quit(g);
         }
     }
 }
