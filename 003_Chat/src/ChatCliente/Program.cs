@@ -343,7 +343,12 @@ namespace ChatCliente {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.ThreadException += (s, e) => LogError(e.Exception);
-            Application.Run(new MainForm(args.Contains("--minimized")) { JustUpdated = args.Contains("--updated") });
+            var main = new MainForm(args.Contains("--minimized")) { JustUpdated = args.Contains("--updated") };
+            // Con la ventana oculta al arrancar, Mono no da la hora a los temporizadores de Application.Run(form):
+            // el bucle corre sin ventana principal y se acaba cuando ella se cierra.
+            main.FormClosed += (s, e) => Application.ExitThread();
+            main.Show();
+            Application.Run();
         }
 
         // Los fallos que no se muestran al usuario quedan en errores.log, junto a los ajustes.
