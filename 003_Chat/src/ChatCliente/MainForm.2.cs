@@ -83,8 +83,8 @@ namespace ChatCliente {
         private RingForm ringForm = new RingForm();
         /// <summary>
         /// The three timers tick at different rates: every 2 s, every 500 ms for the tray blink,
-        /// and every 20 s for updTimer. Only trayBlink and updTimer get a Tick handler or a Start
-        /// here.
+        /// and every 20 s for updTimer. Only updTimer is started here; the sync timer starts with
+        /// the session.
         /// </summary>
         private WinForms.Timer timer = new WinForms.Timer { Interval = 2000 };
         private WinForms.Timer trayBlink = new WinForms.Timer { Interval = 500 };
