@@ -8,6 +8,7 @@ switch (name)
     case "relay": Relay.Map(app); break;
     case "chat": ChatServer.Map(app); break;
     case "hub": ChatsonHub.Map(app); break;
+    case "agent": AgentServer.Map(app); break;
     default:
         Console.Error.WriteLine("usage: Servers <server> [--urls http://127.0.0.1:PORT]");
         return 2;

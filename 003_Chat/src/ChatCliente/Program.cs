@@ -335,3 +335,26 @@ namespace ChatCliente {
         }
     }
 }
+
+namespace ChatCliente {
+    internal static class Program {
+        [STAThread]
+        static void Main(string[] args) {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.ThreadException += (s, e) => LogError(e.Exception);
+            var main = new MainForm(args.Contains("--minimized")) { JustUpdated = args.Contains("--updated") };
+            // Con la ventana oculta al arrancar, Mono no da la hora a los temporizadores de Application.Run(form):
+            // el bucle corre sin ventana principal y se acaba cuando ella se cierra.
+            main.FormClosed += (s, e) => Application.ExitThread();
+            main.Show();
+            Application.Run();
+        }
+
+        // Los fallos que no se muestran al usuario quedan en errores.log, junto a los ajustes.
+        public static void LogError(Exception e) {
+            try { System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Config.File), "errores.log"), DateTime.Now.ToString("s") + " " + e + Environment.NewLine); }
+            catch { }
+        }
+    }
+}
