@@ -54,7 +54,7 @@ namespace Chat
             hubConnection.StateChanged += OnStateChanged;
             chatsonHub.On<ChatLongestWaitTimeResponse>(ChatTextConstants.OnIsChatAvailable, OnChatAvailable);
             chatsonHub.On<string>(ChatTextConstants.OnChatUserInfoSave, OnChatUserInfoSave);
-            chatsonHub.On<ChatReasonsResponse>(ChatTextConstants.OnChatReasons, reasons => Messages.Add(new BotMessage(reasons) { ChatReasons = reasons }));
+            chatsonHub.On<ChatReasonsResponse>(ChatTextConstants.OnChatReasons, reasons => Messages.Add(new BotMessage(reasons)));
             chatsonHub.On<AdvisorChatGetMessagesResponse>(ChatTextConstants.OnChatInitiate, OnAdvisorResponse);
             chatsonHub.On<AdvisorChatGetMessagesResponse>(ChatTextConstants.ChatsonResponse, OnAdvisorResponse);
             chatsonHub.On<AdvisorChatGetMessagesResponse>(ChatTextConstants.TypingStatusChange, OnTypingStatusChange);

@@ -30,13 +30,13 @@ namespace Chat.Models
         }
 
         /// <summary>
-        /// Stores the reasons in Attribute, not ChatReasons, so IsChatReasonsMessage is false for
-        /// messages built here.
+        /// Stores the reasons in Attribute and ChatReasons, which IsChatReasonsMessage reads.
         /// </summary>
         public BotMessage(ChatReasonsResponse response)
         {
             Text = "ChatReasons";
             Attribute = response;
+            ChatReasons = response;
             IsMultipleChoiceQuestion = true;
         }
 
