@@ -73,9 +73,17 @@ namespace ChatClienteTests
     public class AgentCollection : ICollectionFixture<AgentServerFixture> { }
 
     // Drives the client's windows from the test thread: private members by reflection, the message loop by hand.
+    // Continuations the client awaits are queued here and run by Until: Mono's own Windows Forms context would
+    // send them to whichever thread made the process's first control, which another test class may own.
     static class Ui
     {
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> posts = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+        class Context : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { posts.Enqueue(() => d(state)); }
+        }
 
         public static T Get<T>(object o, string name)
         {
@@ -108,6 +116,8 @@ namespace ChatClienteTests
             while (!done())
             {
                 if (sw.ElapsedMilliseconds > ms) throw new TimeoutException("condition not met in " + ms + " ms");
+                Action post;
+                while (posts.TryDequeue(out post)) post();
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
@@ -143,7 +153,8 @@ namespace ChatClienteTests
         // The client as Program starts it, for an agent whose session was remembered.
         public static MainForm Open(AgentServerFixture srv, string email, string password, string emojis = "")
         {
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            SynchronizationContext.SetSynchronizationContext(new Context());
             Config.File = Path.Combine(Path.GetTempPath(), "chatcliente-" + Guid.NewGuid().ToString("N"), "config.json");
             new Config { Server = AgentServerFixture.Url, Email = email, Token = srv.Agent(email, password).Token, Emojis = emojis }.Save();
             var f = new MainForm(false);
