@@ -32,16 +32,7 @@ static class ChatServer
     public static void Map(WebApplication app)
     {
         members = JsonSerializer.Deserialize<List<Member>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "chat-users.json")))!;
-        app.Map("/", async context =>
-        {
-            if (!context.WebSockets.IsWebSocketRequest)
-            {
-                context.Response.StatusCode = 400;
-                return;
-            }
-            using var socket = await context.WebSockets.AcceptWebSocketAsync();
-            await Serve(socket);
-        });
+        Sockets.Map(app, Serve);
     }
 
     static async Task Serve(WebSocket socket)
@@ -187,19 +178,10 @@ static class ChatServer
 
     static async Task<JsonObject?> Receive(WebSocket socket)
     {
-        var buffer = new byte[4096];
-        var data = new MemoryStream();
         try
         {
-            WebSocketReceiveResult result;
-            do
-            {
-                result = await socket.ReceiveAsync(buffer, CancellationToken.None);
-                if (result.MessageType == WebSocketMessageType.Close)
-                    return null;
-                data.Write(buffer, 0, result.Count);
-            } while (!result.EndOfMessage);
-            return JsonNode.Parse(data.ToArray()) as JsonObject;
+            var text = await Sockets.Receive(socket, CancellationToken.None);
+            return text == null ? null : JsonNode.Parse(text) as JsonObject;
         }
         catch (Exception e) when (e is WebSocketException or JsonException)
         {

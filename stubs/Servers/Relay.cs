@@ -21,16 +21,7 @@ static class Relay
     public static void Map(WebApplication app)
     {
         stopping = app.Lifetime.ApplicationStopping;
-        app.Map("/", async context =>
-        {
-            if (!context.WebSockets.IsWebSocketRequest)
-            {
-                context.Response.StatusCode = 400;
-                return;
-            }
-            using var socket = await context.WebSockets.AcceptWebSocketAsync();
-            await Serve(socket);
-        });
+        Sockets.Map(app, Serve);
     }
 
     static async Task Serve(WebSocket socket)
@@ -39,7 +30,7 @@ static class Relay
         try
         {
             string? packet;
-            while ((packet = await Receive(socket)) != null)
+            while ((packet = await Sockets.Receive(socket, stopping)) != null)
             {
                 using var json = JsonDocument.Parse(packet);
                 if (member == null)
@@ -68,21 +59,6 @@ static class Relay
             if (member != null)
                 members.TryRemove(member, out _);
         }
-    }
-
-    static async Task<string?> Receive(WebSocket socket)
-    {
-        var buffer = new byte[4096];
-        using var text = new MemoryStream();
-        WebSocketReceiveResult result;
-        do
-        {
-            result = await socket.ReceiveAsync(buffer, stopping);
-            if (result.MessageType == WebSocketMessageType.Close)
-                return null;
-            text.Write(buffer, 0, result.Count);
-        } while (!result.EndOfMessage);
-        return Encoding.UTF8.GetString(text.ToArray());
     }
 
     static async Task Send(Member member, string packet)
