@@ -55,7 +55,7 @@ namespace Chat
             else if (res["Message"] != null)
                 Messages.GetNewMessage(data);
             else if (res["statistic"] != null)
-                new Statistic((int)res["count"], res["periods"].ToObject<List<Dictionary<string, string>>>()).ShowDialog();
+                new Statistic((int)res["count"], res["periods"].ToObject<List<Dictionary<string, string>>>()).Show();
             else if (res["Name"] != null)
                 Users.GetNewUser(data);
             else if (res["OnlineStatus"] != null)

@@ -41,9 +41,10 @@ namespace Chat
             dataGridView_sessions.Columns["End"].Resizable = DataGridViewTriState.False;
             dataGridView_sessions.Columns["Start"].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
             dataGridView_sessions.Columns["End"].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            dataGridView_sessions.Columns["Start"].Width = 150;
-            dataGridView_sessions.Columns["End"].Width = 150;
+            dataGridView_sessions.Columns["Start"].Width = 240;
+            dataGridView_sessions.Columns["End"].Width = 240;
             dataGridView_sessions.RowHeadersVisible = false;
+            dataGridView_sessions.ColumnHeadersHeight = 40;
             // Every period must contain both "start" and "end" keys. A missing key throws while
             // the form is loading.
             foreach (var item in periods)
@@ -58,6 +59,9 @@ namespace Chat
             dataGridView_sessions.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             dataGridView_sessions.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.AllCells;
             dataGridView_sessions.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            // Mono keeps its own row heights whatever the sizing mode; these fit the 12-point dates.
+            foreach (DataGridViewRow row in dataGridView_sessions.Rows)
+                row.Height = 30;
         }
 
         private void label1_Click(object sender, EventArgs e)

@@ -112,12 +112,17 @@ namespace Chat.Tests.ChatWinForms
 
             string count = null;
             string[] start = null, end = null;
+            int meanwhile = 0;
             Ui.OnDialog(f => f is Statistic, f =>
             {
                 count = f.Controls["label_count_message"].Text;
                 var grid = (DataGridView)f.Controls["dataGridView_sessions"];
                 start = grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => (string)r.Cells["Start"].Value).ToArray();
                 end = grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => (string)r.Cells["End"].Value).ToArray();
+                // The chat goes on while the window is open.
+                ivan.Send(new { Message = "три" });
+                try { Ui.Until(() => Messages.All.Count == 3); } catch (System.TimeoutException) { }
+                meanwhile = Messages.All.Count;
                 f.Close();
             });
             Member("ivan").labelUser.ContextMenuStrip.Items[1].PerformClick();
@@ -125,6 +130,7 @@ namespace Chat.Tests.ChatWinForms
             Assert.Equal("Общее количество сообщений: 2", count);
             Assert.Single(start);
             Assert.Equal(new[] { "" }, end);
+            Assert.Equal(3, meanwhile);
         });
     }
 }
