@@ -14,7 +14,7 @@
 //   POST /conversations/{id}/accept | resolve | reopen | transfer {agent_id, note} -> {conversation}
 //   POST /conversations/{id}/email {to: "a@b.c,d@e.f", intro} -> {sent[], failed[]} (an address on .invalid fails)
 //   POST /conversations/{id}/typing {typing: bool}.  DELETE /conversations/{id}
-//   GET /conversations/{id}/thread -> {conversations, messages} (the person's open chats), /messages ->
+//   GET /conversations/{id}/thread -> {conversations, messages} (all the person's chats), /messages ->
 //        {conversation, messages}, /history -> {history [{id, channel, status, created_at,
 //        updated_at, assigned_to, agent, subject}]} (the person's other chats, newest first)
 //   POST /conversations/{id}/messages {body}; POST /conversations/{id}/files (multipart, field "file");
@@ -127,7 +127,7 @@ static class AgentServer
         On(app, "GET", "/conversations/{id}/thread", r =>
         {
             var c = Find(r.Id);
-            var ids = Person(c).Where(x => x.Status == "open" || x == c).Select(x => x.Id).ToHashSet();
+            var ids = Person(c).Select(x => x.Id).ToHashSet();
             return new { conversations = convs.Where(x => ids.Contains(x.Id)), messages = msgs.Where(m => ids.Contains(m.ConversationId)) };
         });
         On(app, "GET", "/conversations/{id}/messages", r => Messages(Find(r.Id)));

@@ -107,6 +107,8 @@ namespace ChatCliente
             }
             BuildPeople();
             var open = ActiveIds();
+            // A chat of the open person that arrives now gets its list, so its messages are kept.
+            foreach (long x in open) if (!msgs.ContainsKey(x)) msgs[x] = new List<Dictionary<string, object>>();
             bool looking = Visible && WindowState != FormWindowState.Minimized;
             var changed = new List<Dictionary<string, object>>();
             foreach (var m in U.A(r, "messages"))

@@ -189,10 +189,10 @@ namespace ChatCliente {
       if (Can("email")) act.Add(bEmail);
       if (Can("delete")) act.Add(bDelete);
       Func<Button, int> bh = (b) => (b == bTransfer ? U.P(40) : U.P(32));
-      int total = act.Sum(bh);
+      int total = act.Sum(bh) + U.P(6) * (act.Count - 1);
       // The buttons sit at the bottom of the panel unless the content reaches lower down. With
-      // U.P(n) equal to n, a height of 600 and buttons of 40+32+32 give 488, unless the content
-      // ends below 472.
+      // U.P(n) equal to n, a height of 600 and buttons of 40+32+32 with two gaps of 6 give 476,
+      // unless the content ends below 460.
       int ay = Math.Max(yy + U.P(16), custFull.Height - total - U.P(8));
       foreach (var b in act) {
         b.Bounds = new Rectangle(x0, ay, w, bh(b));

@@ -136,7 +136,7 @@ namespace ChatCliente
         public static string Normalize(string server)
         {
             string s = (server ?? "").Trim().TrimEnd('/');
-            if (s == "") throw new ArgumentException("Escribe la dirección del servidor.");
+            if (s == "") throw new ApiException(0, "Escribe la dirección del servidor.");
             if (!s.Contains("://")) s = "https://" + s;
             return new Uri(s).GetLeftPart(UriPartial.Path).TrimEnd('/');
         }

@@ -210,6 +210,11 @@ namespace ChatClienteTests
             try
             {
                 long other = Select(f, again) == wa ? again : wa;
+                // The resolved chat comes with the thread, above the newer ones, and a full sync keeps it there.
+                Until(() => Get<Dictionary<long, Dictionary<string, object>>>(f, "thread").ContainsKey(again) && Get<long>(f, "threadId") == 0);
+                Set(f, "since", 0L);
+                Sync(f);
+                Assert.InRange(RowOf(f, "Hola por web"), 0, RowOf(f, "Otra vez") - 1);
                 Call(f, "SelectConv", other);
                 Until(() => Get<long>(f, "activeId") == other && Get<Dictionary<long, List<Dictionary<string, object>>>>(f, "histories").ContainsKey(other));
                 StringAssert(Get<LinkLabel>(f, "lReply").Text, "Respondes por " + (other == wa ? "WhatsApp" : "Web"));
@@ -219,11 +224,25 @@ namespace ChatClienteTests
                 Call(f, "ShowPastChat", past);
                 Until(() => shown != null);
                 Assert.Contains("Hola por web", shown);
+                // The open person writes in on another channel: "responder ahí" opens that chat with its message.
+                long fb = AgentServerFixture.Customer("Paco", "Y por Facebook", "facebook", "paco@example.es", "+34 611 222 333");
+                Sync(f);
+                var link = Get<LinkLabel>(f, "lReplyNew");
+                StringAssert(link.Text, "Ha escrito por Facebook");
+                Call(link, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(link.Links[0]));
+                Until(() => Get<long>(f, "activeId") == fb && RowOf(f, "Y por Facebook") >= 0);
             }
             finally { Quit(f); }
         }
 
         static void StringAssert(string text, string start) { Assert.StartsWith(start, text); }
+
+        // Where the message with this text is drawn in the open thread, or -1.
+        static int RowOf(MainForm f, string body)
+        {
+            var m = Get<Dictionary<long, List<Dictionary<string, object>>>>(f, "msgs").Values.SelectMany(l => l).FirstOrDefault(x => U.S(x, "body") == body);
+            return m == null ? -1 : Get<Control>(f, "flow").Controls.IndexOfKey("msg" + U.L(m, "id"));
+        }
 
         [Fact]
         public void AgentGoesOfflineAndOnline()

@@ -137,6 +137,7 @@ namespace ChatClienteTests
             Assert.Equal(428, code.Status);
             Assert.Equal("http://127.0.0.1:5381", Api.Normalize(" http://127.0.0.1:5381/ "));
             Assert.Equal("https://chat.example.com", Api.Normalize("chat.example.com"));
+            Assert.Equal("Escribe la dirección del servidor.", fail(() => Api.Normalize(" ")).Message);
         }
 
         [Fact]
