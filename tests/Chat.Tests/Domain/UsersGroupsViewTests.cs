@@ -115,4 +115,20 @@ public class UsersGroupsViewTests
         Assert.False(Valid(Model("secret2"), errors));
         Assert.Equal("Пароли не совпадают", Assert.Single(errors).ErrorMessage);
     }
+
+    [Fact]
+    public void PhotoViewsOfOneFileOpenTogetherForReadingOnly()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"photo-{Guid.NewGuid()}.png");
+        System.IO.File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4 });
+        var photo = new UserPhoto { Name = "avatar", Path = path, DateTimeCreation = T0, User = reader };
+
+        using var first = new UserPhotoView(photo).File;
+        var second = new UserPhotoView(photo);
+        using var secondFile = second.File;
+
+        Assert.Equal("avatar.png", second.FileName);
+        Assert.Equal(4, secondFile.Length);
+        Assert.False(first.CanWrite);
+    }
 }

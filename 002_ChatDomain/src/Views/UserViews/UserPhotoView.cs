@@ -12,7 +12,7 @@ public class UserPhotoView
     {
         string fileExt = Path.GetExtension(input.Path);
         // Throws if the stored path no longer exists on disk.
-        this.File =new  FileStream(input.Path, FileMode.Open);
+        this.File =new  FileStream(input.Path, FileMode.Open, FileAccess.Read);
         // Display name gets the stored file's extension, e.g. "avatar" + ".png".
         this.FileName = input.Name+fileExt;
         this.FileExt = fileExt;
