@@ -24,7 +24,7 @@ namespace Chat {
         public const string MinimiseAlertPopUpString = "Minimise";
         public const string EndChatAlertPopUpString = "End Chat";
         public const string CancelChatAlertPopUpString = "Cancel";
-        public const string EmailRegexString = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+        public const string EmailRegexString = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
         /// <summary>
         /// These strings are method and event names exchanged with the chat hub. They must match
         /// the server's names exactly, including case.

@@ -115,7 +115,7 @@ namespace Android.Support.V4.App
             fragment.OnResume();
         }
 
-        /// <summary>Pauses the fragment, takes its view away and detaches it; nothing happens if it is not added.</summary>
+        /// <summary>Pauses the fragment, takes its view away and detaches it from the activity; nothing happens if it is not added.</summary>
         internal void Remove(Fragment fragment)
         {
             if (!added.Remove(fragment, out var container))
@@ -123,6 +123,7 @@ namespace Android.Support.V4.App
             fragment.OnPause();
             container.RemoveView(fragment.View);
             fragment.OnDetach();
+            fragment.Activity = null;
             fragment.FragmentManager = null;
         }
     }

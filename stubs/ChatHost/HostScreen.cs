@@ -80,6 +80,8 @@ namespace ChatHost
                     if (bannerShown)
                         bannerContainer.GetChildAt(0).PerformClick();
                 }
+                else if (line == "/back")
+                    activity.SupportFragmentManager.PopBackStack();
                 else if (chat == null)
                     write("[app] no chat screen");
                 else if (line == "/close")

@@ -315,7 +315,7 @@ namespace Chat.Fragments
         {
             if (nextLoadingSpinner != null)
             {
-                Activity.RunOnUiThread(() =>
+                Activity?.RunOnUiThread(() =>
                 {
                     if (contentView != null)
                     {

@@ -108,15 +108,15 @@ namespace Chat.ViewModels
 
         public virtual Task InitAsync()
         {
-            return new Task(() => { });
+            return Task.CompletedTask;
         }
         public virtual Task PrepareForRecycle()
         {
-            return new Task(() => { });
+            return Task.CompletedTask;
         }
         public virtual Task PrepareForReUse()
         {
-            return new Task(() => { });
+            return Task.CompletedTask;
         }
     }
 }

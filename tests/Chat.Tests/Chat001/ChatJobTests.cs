@@ -117,6 +117,19 @@ public class ChatJobTests : IClassFixture<ChatJobTests.Hub>, IDisposable
         screen.WaitFor("chat> " + ChatTextConstants.ChatUnavailableText);
     }
 
+    [Fact]
+    public void HubStoppingAfterTheBackButtonStillEndsTheChat()
+    {
+        using var ownHub = new Hub();
+        using var screen = new Screen(ownHub.Url);
+        screen.WaitFor(ChatTextConstants.ChatGetNameText);
+        screen.WaitFor("[spinner] gone");
+        screen.Type("/back");
+        screen.WaitFor("[app] chat screen closed");
+        ownHub.Dispose();
+        Wait(() => ChatDataContext.Messages.Any(m => m.Text == ChatTextConstants.ChatUnavailableText), "the chat's end");
+    }
+
     static void Wait(Func<bool> done, string what = "")
     {
         var until = DateTime.UtcNow.AddSeconds(30);

@@ -34,7 +34,7 @@ public class ChatRulesTests
     [InlineData("jo-smith@example.com", true)]
     [InlineData("jo smith@example.com", false)]
     [InlineData("jo@example", false)]
-    [InlineData("jo@example.company", false)]
+    [InlineData("jo@example.company", true)]
     [InlineData("@example.com", false)]
     public void IsValidEmail(string email, bool valid)
     {
@@ -84,5 +84,12 @@ public class ChatRulesTests
         model.ClearWatchers();
         model.IsBusy = true;
         Assert.Empty(calls);
+    }
+
+    [Fact]
+    public void BaseSetUpTasksAreAlreadyDone()
+    {
+        var model = new ChatViewViewModel();
+        Assert.True(model.InitAsync().IsCompleted && model.PrepareForRecycle().IsCompleted && model.PrepareForReUse().IsCompleted);
     }
 }
