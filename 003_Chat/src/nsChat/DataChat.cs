@@ -69,7 +69,7 @@ namespace nsChat
 			string strSay;
 			MatchEvaluator ev=new MatchEvaluator(ReplaceCC);//声明一个代表,它直接对应于在匹配过程中调用的方法
 			strSay =Convert.ToString(HttpContext.Current.Application[strChatRoom]);
-			strSay=Regex.Replace(strSay,"<br>【(?<UserId>\\w*)对(?<ToWho>\\w*)】(?<say>[^〗]*)〗",ev);
+			strSay=Regex.Replace(strSay,"<br>【(?<UserId>[^对】]*)对(?<ToWho>[^】]*)】(?<say>[^〗]*)〗",ev);
 			return(strSay);
 		}
 		private string ReplaceCC(Match m)

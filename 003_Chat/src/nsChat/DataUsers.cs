@@ -43,8 +43,11 @@ namespace nsChat
 			cmd.Parameters.Add(new OleDbParameter("@ChatRoom",OleDbType.VarWChar));
 			cmd.Parameters["@ChatRoom"].Value =strChatRoom ?? "";
 			conn.Open();
-			total=Convert.ToInt32(cmd.ExecuteScalar());
-			conn.Close();
+			try {
+				total=Convert.ToInt32(cmd.ExecuteScalar());
+			} finally {
+				conn.Close();
+			}
 			a=total;
 			return(a);
 		}
@@ -61,8 +64,11 @@ namespace nsChat
 			cmd.Parameters.Add(new OleDbParameter("@UserId",OleDbType.VarWChar));
 			cmd.Parameters["@UserId"].Value =strUserId ?? "";
 			conn.Open();
-			total=Convert.ToInt32(cmd.ExecuteScalar());
-			conn.Close();
+			try {
+				total=Convert.ToInt32(cmd.ExecuteScalar());
+			} finally {
+				conn.Close();
+			}
 			if (total>0){
 				a=true;
 			} else {
@@ -91,8 +97,11 @@ namespace nsChat
 				cmd.Parameters.Add(new OleDbParameter("@LogTime",OleDbType.Date));
 				cmd.Parameters["@LogTime"].Value=dtmLogTime;
 				conn.Open();
-				cmd.ExecuteNonQuery();
-				conn.Close();
+				try {
+					cmd.ExecuteNonQuery();
+				} finally {
+					conn.Close();
+				}
 			 	a=true;
 			}
 			return(a);
@@ -108,8 +117,11 @@ namespace nsChat
 			cmd.Parameters.Add(new OleDbParameter("@UserId",OleDbType.VarWChar));
 			cmd.Parameters["@UserId"].Value =strUserId ?? "";
 			conn.Open();
-			cmd.ExecuteNonQuery();
-			conn.Close();
+			try {
+				cmd.ExecuteNonQuery();
+			} finally {
+				conn.Close();
+			}
 		}
 
 		//将所有聊天室内的所有会员都挤下去，大家除外
@@ -119,8 +131,11 @@ namespace nsChat
 			string strSql="Delete from OnlineUsers Where UserId<>'大家'";
 			cmd=new OleDbCommand(strSql,conn);
 			conn.Open();
-			cmd.ExecuteNonQuery();
-			conn.Close();
+			try {
+				cmd.ExecuteNonQuery();
+			} finally {
+				conn.Close();
+			}
 		}
 
 	}

@@ -55,6 +55,7 @@ namespace Chat.Tests.Net48.ChatRoom
         {
             As("Wang");
             chat.AddPriSay("Wang", "Li", "secret", "gray", "blue", "", room);
+            chat.AddPriSay("Wang Wei", "li-2", "aside", "gray", "blue", "", room);
             chat.AddSay("Wang", "大家", "public", "black", "blue", "", room);
             const string whisper = "[悄悄]";
 
@@ -65,7 +66,12 @@ namespace Chat.Tests.Net48.ChatRoom
             As("Zhang");
             var third = chat.GetSay("Zhang", room);
             Assert.DoesNotContain("secret", third);
+            Assert.DoesNotContain("aside", third);
             Assert.Contains("public", third);
+            As("li-2");
+            var hyphened = chat.GetSay("li-2", room);
+            Assert.Contains(whisper, hyphened);
+            Assert.Contains("对li-2说：<font color='gray'>aside</font>", hyphened);
         }
 
         [Fact]
