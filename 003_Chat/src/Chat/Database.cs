@@ -142,7 +142,7 @@ namespace Chat
 
         public void SendMessage(int userID, string Message)
         {
-            Message.Replace("''", "'");
+            Message = Message.Replace("''", "'");
             // curtime() stores the server's time of day, without a date.
             string query = "insert into Chat (User,Text,Time) values (@user,@text,curtime())";
 
@@ -169,13 +169,18 @@ namespace Chat
                 //Create a data reader and Execute the command
                 MySqlDataReader dataReader = cmd.ExecuteReader();
 
-                while (dataReader.Read())
+                try
                 {
-                    ID = int.Parse(dataReader["userID"].ToString());
+                    while (dataReader.Read())
+                    {
+                        ID = int.Parse(dataReader["userID"].ToString());
+                    }
                 }
-
-                //close Data Reader
-                dataReader.Close();
+                finally
+                {
+                    //close Data Reader
+                    dataReader.Close();
+                }
 
                 // Reserves the ID at once with a default name, e.g. 6 becomes "user6". The insert
                 // has no column list, so users must have exactly these two columns in this order.

@@ -22,7 +22,7 @@ namespace Chat
         public Control[] Labels { get; private set; }
         /// <summary>
         /// This counts ScrollEnd calls across all messages and is never reset, so each scroll jumps
-        /// further than the last.
+        /// further than the last; the panel stops it at the end.
         /// </summary>
         static int coeffAutoScroll = 0;
 
@@ -89,9 +89,9 @@ namespace Chat
         public static void ScrollEnd()
         {
             coeffAutoScroll += 1;
-            // The getter reports Y as a negative offset. For example, with a Y of -200, a height
-            // of 400 and a third call, the new Y is -200 + 400 * 3 = 1000.
-            Form1.messageFLP.AutoScrollPosition = new Point(0, Form1.messageFLP.AutoScrollPosition.Y + Form1.messageFLP.Height * coeffAutoScroll);
+            // The getter reports Y as a negative offset and the setter takes it positive. For example,
+            // with a Y of -200, a height of 400 and a third call, the new Y is 200 + 400 * 3 = 1400.
+            Form1.messageFLP.AutoScrollPosition = new Point(0, -Form1.messageFLP.AutoScrollPosition.Y + Form1.messageFLP.Height * coeffAutoScroll);
         }
         void _RemoveMessageInMenu(object sender, EventArgs e)
         {
@@ -121,7 +121,12 @@ namespace Chat
             // The controls are removed before the list entry, while Labels is still reachable
             // through All.
             foreach (var item in All[index].Labels)
+            {
                 Form1.messageFLP.Controls.Remove(item);
+                item.ContextMenuStrip?.Dispose();
+                item.Dispose();
+                item.Font.Dispose();
+            }
             All.RemoveAt(index);
         }
         static int _FindIndexMessage(int IDMessage)

@@ -33,7 +33,8 @@ namespace Chat
         public static void AddUsersOnFLP(Users user) => Form1.userFLP.Controls.Add(user.labelUser);
         /// <summary>
         /// This is async void, so callers never wait for it. Going online shows the label at once.
-        /// Going offline turns it red, then hides it after about one second.
+        /// Going offline turns it red, then hides it after about one second unless the member is
+        /// back online by then.
         /// </summary>
         public static async void ChangeOnlineStatus(int id, bool onlineStatus)
         {
@@ -49,8 +50,9 @@ namespace Chat
                     }
                     else
                     {
+                        var user = All[i];
                         await Task.Delay(1000);
-                        All[i].labelUser.Visible = false;
+                        user.labelUser.Visible = user.OnlineStatus;
                     }
                 }
             }
@@ -107,6 +109,7 @@ namespace Chat
                 if(id != -1)
                 {
                     All.RemoveAt(id);
+                    Form1.userFLP.Controls.Remove(labelUser);
                 }
                 else
                     return;

@@ -49,6 +49,17 @@ namespace Chat.Tests.ChatWinForms
             Ui.Until(() => Member("maria").labelUser.ForeColor == Color.Red);
             Assert.True(Member("maria").labelUser.Visible);
             Ui.Until(() => !Member("maria").labelUser.Visible);
+
+            // Back within the second that hides an absent member: she stays shown.
+            maria = new OtherClient("maria", "maria");
+            Ui.Until(() => Member("maria").OnlineStatus);
+            maria.Socket.Abort();
+            Ui.Until(() => !Member("maria").OnlineStatus);
+            new OtherClient("maria", "maria");
+            Ui.Until(() => Member("maria").OnlineStatus);
+            var later = System.DateTime.Now.AddSeconds(1.5);
+            Ui.Until(() => System.DateTime.Now > later);
+            Assert.True(Member("maria").labelUser.Visible);
         });
 
         [Fact]
@@ -94,7 +105,9 @@ namespace Chat.Tests.ChatWinForms
                 f.Controls["textBox_reason"].Text = "спам";
                 f.DialogResult = DialogResult.OK;
             });
-            Member("ivan").labelUser.ContextMenuStrip.Items[0].PerformClick();
+            var label = Member("ivan").labelUser;
+            label.ContextMenuStrip.Items[0].PerformClick();
+            Assert.DoesNotContain(label, Form1.userFLP.Controls.Cast<Control>());
             Assert.Null(ivan.Receive(p => false));
             Assert.Equal(WebSocketCloseStatus.PolicyViolation, ivan.Socket.CloseStatus);
             Assert.Equal("Заблокирован: спам", ivan.Socket.CloseStatusDescription);
