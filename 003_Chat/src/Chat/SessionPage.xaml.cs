@@ -150,17 +150,17 @@ namespace chat
         {
             string mm = e.Exception.Message;
 
-            if (btn_close.Text == "DISCONNECT")
-            {
-                if (ws.State == WebSocketState.Closed || ws.State == WebSocketState.Closing)
-                {
-                    btn_close.Text = "CONNECT";
-                }
-
-            }
-
             MainThread.BeginInvokeOnMainThread(() =>
             {
+                if (btn_close.Text == "DISCONNECT")
+                {
+                    if (ws.State == WebSocketState.Closed || ws.State == WebSocketState.Closing)
+                    {
+                        btn_close.Text = "CONNECT";
+                    }
+
+                }
+
                 Messages.Add(new Message()
                 {
                     User = "Server",
@@ -178,16 +178,16 @@ namespace chat
                     User = "Server",
                     Text = "Connection closed"
                 });
-            });
 
-            if (btn_close.Text == "DISCONNECT")
-            {
-                if (ws.State == WebSocketState.Closed || ws.State == WebSocketState.Closing)
+                if (btn_close.Text == "DISCONNECT")
                 {
-                    btn_close.Text = "CONNECT";
-                }
+                    if (ws.State == WebSocketState.Closed || ws.State == WebSocketState.Closing)
+                    {
+                        btn_close.Text = "CONNECT";
+                    }
 
-            }
+                }
+            });
         }
 
         private void btn_close_Clicked(object sender, EventArgs e)
