@@ -29,7 +29,7 @@ namespace ChatCliente {
 			Body.Text = text.Replace("\r\n", "\n").Replace("\n", "\r\n");
 			// Edits need a change, and resends don't. Original "hola " with body "hola" counts as
 			// unchanged and keeps Guardar off.
-			Action check = delegate { ok.Enabled = (canBeEmpty || Body.Text.Trim().Length > 0) && (resend || NewText != text.Trim()); };
+			Action check = delegate { ok.Enabled = (canBeEmpty || Body.Text.Trim().Length > 0) && (resend || NewText != text.Replace("\r\n", "\n").Trim()); };
 			Body.TextChanged += delegate { check(); };
 			// Enter sends and Shift+Enter adds a line. SuppressKeyPress keeps Enter from inserting
 			// a break while AcceptsReturn is on.

@@ -127,7 +127,7 @@ namespace ChatCliente {
         var l = new Label { Text = icon + "   " + text, Font = U.Small, ForeColor = U.Muted,
           Tag = icon, AutoEllipsis = true, Bounds = new Rectangle(x0, yy, w, U.P(20)), TextAlign = ContentAlignment.MiddleLeft };
         // Clipboard errors are ignored, so the "Copiado" tip is simply skipped.
-        if (hint != null) { tips.SetToolTip(l, hint + "\nDoble clic → copiar"); ToolTip k = tips; l.DoubleClick += (s, e) => { try { Clipboard.SetText(hint); k.Show("Copiado", custFull, yy - custFull.VerticalScroll.Value, 22, 1200); } catch { } }; l.Cursor = Cursors.Hand; }
+        if (hint != null) { tips.SetToolTip(l, hint + "\nDoble clic → copiar"); ToolTip k = tips; int ky = yy; l.DoubleClick += (s, e) => { try { Clipboard.SetText(hint); k.Show("Copiado", custFull, ky - custFull.VerticalScroll.Value, 22, 1200); } catch { } }; l.Cursor = Cursors.Hand; }
         custFull.Controls.Add(l);
         yy += U.P(25);
       };

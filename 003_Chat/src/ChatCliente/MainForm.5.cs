@@ -73,7 +73,7 @@ namespace ChatCliente {
                 }
                 if (U.S(m, "send_status") == "error")
                     bubble.Controls.Add(add("⚠ No entregado: " + U.S(m, "send_error"), U.Small, Color.FromArgb(198, 40, 40)));
-                var copyText = CopyText(m);
+                var copyText = wasDel ? "" : CopyText(m);
                 FlowLayoutPanel meta = new FlowLayoutPanel { FlowDirection = FlowDirection.LeftToRight, AutoSize = true, WrapContents = false, Margin = new Padding(0, 2, 0, 0) };
                 meta.Controls.Add(new Label { Text = (U.L(m, "changed_at") != 0 && !wasDel ? "editado · " : "") + U.Time(U.L(m, "created_at")), Font = U.Small, ForeColor = Color.Gray, AutoSize = true, Margin = new Padding(0, 1, 8, 0) });
                 if (copyText != "") {
