@@ -757,7 +757,7 @@ internal partial class Module
         int _Ret1;
         // Refuses the client when the count at offset 0 has reached the limit at offset 8, and in
         // that case creates no event for it.
-        if (*(int*)((nint)_Ret + 8) < *(int*)_Ret)
+        if (*(int*)((nint)_Ret + 8) <= *(int*)_Ret)
         {
             _Ret1 = 0;
         }
