@@ -6,7 +6,7 @@ namespace Chat.Helpers
 	{
 		public static bool IsValidEmail(this string EmailAddress)
 		{
-			Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
+			Regex regex = new Regex(ChatTextConstants.EmailRegexString);
 			Match match = regex.Match(EmailAddress);
 
 			return match.Success;
