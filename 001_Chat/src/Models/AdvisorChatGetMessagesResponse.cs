@@ -25,8 +25,7 @@ namespace Chat.Models
         /// </summary>
         public bool StartedTyping()
         {
-            var typing = ChatMembersMessage.SelectMany(cmm => cmm.ChatMembersChanged).Select(cmc => cmc.IsTyping).Contains(true);
-            return typing;
+            return ChatMembersMessage.SelectMany(cmm => cmm.ChatMembersChanged).Select(cmc => cmc.IsTyping).Contains(true);
         }
 
         /// <summary>
@@ -35,8 +34,7 @@ namespace Chat.Models
         /// </summary>
         public bool StoppedTyping()
         {
-            var typing = ChatMembersMessage.SelectMany(cmm => cmm.ChatMembersChanged).Select(cmc => cmc.IsTyping).Contains(false);
-            return typing;
+            return ChatMembersMessage.SelectMany(cmm => cmm.ChatMembersChanged).Select(cmc => cmc.IsTyping).Contains(false);
         }
     }
 }
