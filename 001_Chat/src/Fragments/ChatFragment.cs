@@ -345,10 +345,10 @@ namespace Chat.Fragments
             DismissKeyboard();
 
             AlertDialog.Builder builder = new AlertDialog.Builder(currentContext);
-            builder.SetMessage("Close Chat");
+            builder.SetMessage(ChatTextConstants.CloseLiveChatString);
             // End Chat closes the session and removes this fragment; state loss is allowed because
             // the callback can run after state is saved.
-            builder.SetNegativeButton("End Chat", async (senderAlert, args) =>
+            builder.SetNegativeButton(ChatTextConstants.EndChatAlertPopUpString, async (senderAlert, args) =>
             {
                 ChatDataContext.IsMinimised = false;
                 await ChatDataContext.CloseViewAsync();
@@ -357,7 +357,7 @@ namespace Chat.Fragments
             });
 
             // Minimise keeps the session alive and only pops the back stack.
-            builder.SetPositiveButton("Minimise", (senderAlert, args) =>
+            builder.SetPositiveButton(ChatTextConstants.MinimiseAlertPopUpString, (senderAlert, args) =>
             {
                 ChatDataContext.IsMinimised = true;
                 ChatDataContext.MinimizeView();
