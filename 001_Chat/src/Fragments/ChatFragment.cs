@@ -15,7 +15,6 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.AspNet.SignalR.Client;
 using Next.Droid.Platform.Controls;
 using Xamarin.Essentials;
-using Enumerable = System.Linq.Enumerable;
 using Exception = System.Exception;
 using Console = System.Console;
 using AlertDialog = Android.App.AlertDialog;
@@ -131,7 +130,7 @@ namespace Chat.Fragments
             {
                 contentView.Visibility = ViewStates.Gone;
                 chatAdapter?.NotifyDataSetChanged();
-                // to the next item added.
+                // Scrolls to the newest message.
                 chatRecyclerView?.SmoothScrollToPosition(ChatDataContext.Messages?.Count - 1 ?? 0);
             });
 
@@ -284,7 +283,6 @@ namespace Chat.Fragments
                 {
                     contentView.Visibility = ViewStates.Visible;
                     (nextLoadingSpinner as NextLoadingSpinner)?.ForceAnimation();
-                    contentView.Visibility = ViewStates.Visible;
                     LinearLayout.LayoutParams parameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.MatchParent);
                     try
                     {
