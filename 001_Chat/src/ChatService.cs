@@ -17,7 +17,6 @@ namespace Chat {
     /// minimised banner exist per process.
     /// </summary>
     public static class ChatService {
-        private static object MinimizedNotificationViewContainer;
         public static Chat.Interfaces.INotificationView MinimisedChatWindowView;
         public static Fragments.ChatFragment CurrentChatFragment { get; set; }
         public static MinimisedNotificationView NotificationviewContainer { get; set; }
