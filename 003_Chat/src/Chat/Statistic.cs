@@ -50,8 +50,8 @@ namespace Chat
             foreach (var item in periods)
             {
                 int r = dataGridView_sessions.Rows.Add();
-                dataGridView_sessions.Rows[r].Cells["Start"].Value = (string)item["start"];
-                dataGridView_sessions.Rows[r].Cells["End"].Value = (string)item["end"];
+                dataGridView_sessions.Rows[r].Cells["Start"].Value = item["start"];
+                dataGridView_sessions.Rows[r].Cells["End"].Value = item["end"];
             }
             // This appends to the designer text, for example "Общее количество сообщений: 42".
             label_count_message.Text += " " + count.ToString();
