@@ -102,7 +102,6 @@ namespace Chat
             var result = dialog.ShowDialog();
             if (result == DialogResult.OK)
             {
-                var res = dialog.GetTextFromDialog();
                 var id = _FindIndexUser(_id);
                 // A -1 means the member is no longer in All. In that case nothing is removed and
                 // no block request is sent.
