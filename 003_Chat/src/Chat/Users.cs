@@ -102,12 +102,12 @@ namespace Chat
             var result = dialog.ShowDialog();
             if (result == DialogResult.OK)
             {
-                var id = _FindIndexUser(_id);
+                var index = _FindIndexUser(_id);
                 // A -1 means the member is no longer in All. In that case nothing is removed and
                 // no block request is sent.
-                if(id != -1)
+                if(index != -1)
                 {
-                    All.RemoveAt(id);
+                    All.RemoveAt(index);
                     Form1.userFLP.Controls.Remove(labelUser);
                 }
                 else
