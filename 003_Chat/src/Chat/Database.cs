@@ -159,7 +159,7 @@ namespace Chat
         {
             // Next ID is one past the highest existing one, e.g. IDs 1, 2, 5 give 6. The users
             // table needs at least one row, since MAX over no rows returns NULL.
-            string query = string.Format("select max(userID + 1) as userID from users;");
+            string query = "select max(userID + 1) as userID from users;";
             int ID = 0;
 
             if (Open == true)
@@ -194,7 +194,7 @@ namespace Chat
 
         public List<string>[] GetMessage()
         {
-            string query = string.Format("Select * from Chat");
+            string query = "Select * from Chat";
 
             // Three parallel lists for Text, Time and User, where one index in each belongs to one
             // message. They stay empty when the connection is not open.
