@@ -133,7 +133,7 @@ namespace chat
             });
         }
 
-        private void MyButton_Clicked(object sender, EventArgs e)
+        private void btn_send_Clicked(object sender, EventArgs e)
         {
             string text = txt_input.Text;
             if (!string.IsNullOrEmpty(text))
