@@ -37,8 +37,8 @@ namespace chat
             password_f = ppassword;
             username = crypto.Encrypt(pusername, password_f);
 
-            txt_box.ItemsSource = Messages;
-            txt_box.ItemTemplate = new DataTemplate(() =>
+            lst_messages.ItemsSource = Messages;
+            lst_messages.ItemTemplate = new DataTemplate(() =>
             {
 
                 Label l =  new Label
