@@ -59,7 +59,7 @@ namespace chat
                 l2.SetBinding(Label.TextProperty, "Text");
                 l2.TextColor = Color.LightBlue;
 
-                Frame l3 = new Frame
+                Frame frame = new Frame
                 {
                     HorizontalOptions = LayoutOptions.Start,
                     VerticalOptions = LayoutOptions.Center,
@@ -78,7 +78,7 @@ namespace chat
                         Children =
                         {
                             l,
-                            l3
+                            frame
                         }
                     }
                 );
