@@ -148,8 +148,6 @@ namespace chat
 
         void wserror(object sender, SuperSocket.ClientEngine.ErrorEventArgs e)
         {
-            string mm = e.Exception.Message;
-
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 if (btn_close.Text == "DISCONNECT")
@@ -164,7 +162,7 @@ namespace chat
                 Messages.Add(new Message()
                 {
                     User = "Server",
-                    Text = mm
+                    Text = e.Exception.Message
                 });
             });
         }
