@@ -37,8 +37,8 @@ namespace chat
             password_f = ppassword;
             username = crypto.Encrypt(pusername, password_f);
 
-            txt_box.ItemsSource = Messages;
-            txt_box.ItemTemplate = new DataTemplate(() =>
+            lst_messages.ItemsSource = Messages;
+            lst_messages.ItemTemplate = new DataTemplate(() =>
             {
 
                 Label l =  new Label
@@ -59,7 +59,7 @@ namespace chat
                 l2.SetBinding(Label.TextProperty, "Text");
                 l2.TextColor = Color.LightBlue;
 
-                Frame l3 = new Frame
+                Frame frame = new Frame
                 {
                     HorizontalOptions = LayoutOptions.Start,
                     VerticalOptions = LayoutOptions.Center,
@@ -78,7 +78,7 @@ namespace chat
                         Children =
                         {
                             l,
-                            l3
+                            frame
                         }
                     }
                 );
@@ -133,7 +133,7 @@ namespace chat
             });
         }
 
-        private void MyButton_Clicked(object sender, EventArgs e)
+        private void btn_send_Clicked(object sender, EventArgs e)
         {
             string text = txt_input.Text;
             if (!string.IsNullOrEmpty(text))
@@ -148,8 +148,6 @@ namespace chat
 
         void wserror(object sender, SuperSocket.ClientEngine.ErrorEventArgs e)
         {
-            string mm = e.Exception.Message;
-
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 if (btn_close.Text == "DISCONNECT")
@@ -164,7 +162,7 @@ namespace chat
                 Messages.Add(new Message()
                 {
                     User = "Server",
-                    Text = mm
+                    Text = e.Exception.Message
                 });
             });
         }
