@@ -22,8 +22,8 @@ namespace ChatCliente {
       var country = PersonField(c, ids, "country");
       // The active conversation is listed first. Distinct makes a channel and phone pair shared by
       // several linked chats produce only one row.
-      var chs = ids.OrderBy((long x) => x == activeId ? 0 : 1).Select((long x) => ConvOf(x)).Where((Dictionary<string, object> x) => x != null)
-                   .Select((Dictionary<string, object> x) => U.S(x, "channel") + "|" + U.S(x, "phone")).Distinct().ToList();
+      var chs = ids.OrderBy(x => x == activeId ? 0 : 1).Select(ConvOf).Where(x => x != null)
+                   .Select(x => U.S(x, "channel") + "|" + U.S(x, "phone")).Distinct().ToList();
       string lang = U.S(c, "lang");
       var collapsed = PanelCollapsedNow;
       List<Dictionary<string, object>> hist;
@@ -31,16 +31,16 @@ namespace ChatCliente {
       bool histL = histLoading.Contains(activeId);
       var fr = new List<string[]>();
       var cs = new List<Dictionary<string, object>>();
-      foreach (var x in ids) { var v = ConvOf(x); if ((object)v != null) cs.Add(v); }
-      cs = cs.OrderBy((Dictionary<string, object> x) => U.L(x, "created_at")).ToList();
+      foreach (var x in ids) { var v = ConvOf(x); if (v != null) cs.Add(v); }
+      cs = cs.OrderBy(x => U.L(x, "created_at")).ToList();
       foreach (var x in cs) {
         // Chats are taken oldest first. RemoveAll followed by Add lets the newest answer for a
         // label win and moves that label to the end.
-        foreach (var a in U.A(x, "answers")) { fr.RemoveAll((string[] p) => p[0] == U.S(a, "label")); fr.Add(new string[] { U.S(a, "label"), U.S(a, "value") }); }
+        foreach (var a in U.A(x, "answers")) { fr.RemoveAll(p => p[0] == U.S(a, "label")); fr.Add(new string[] { U.S(a, "label"), U.S(a, "value") }); }
       }
       // La firma abarca todo lo que pinta el panel
       var sig = string.Join("|", new object[] {
-        string.Join(";", fr.Select((string[] x) => x[0] + "=" + x[1])), activeId, collapsed, custFull.Width, custFull.Height,
+        string.Join(";", fr.Select(x => x[0] + "=" + x[1])), activeId, collapsed, custFull.Width, custFull.Height,
         ActiveResolved(), nm, email, string.Join(",", chs), country, lang, U.L(c, "assigned_to"),
         hist == null ? -1 : hist.Count, histL, histOpen, permKey, bResolve.Enabled
       });
@@ -50,7 +50,6 @@ namespace ChatCliente {
       panelSig = sig;
       bool resolved = ActiveResolved();
       var ch = U.S(c, "channel");
-      var cid = country;
 
       // These shared buttons outlive each rebuild. They are kept out of the disposal and added
       // again below.
@@ -66,11 +65,11 @@ namespace ChatCliente {
         custStrip.SuspendLayout();
         DisposeChildren(custStrip, keep);
         var pic = new PictureBox {
-          Image = Flags.Circle(cid, U.P(28), ch),
+          Image = Flags.Circle(country, U.P(28), ch),
           SizeMode = PictureBoxSizeMode.CenterImage,
           Bounds = new Rectangle(U.P(7), U.P(12), U.P(30), U.P(30))
         };
-        tips.SetToolTip(pic, nm + (cid != "" ? " · " + Flags.Name(cid) : ""));
+        tips.SetToolTip(pic, nm + (country != "" ? " · " + Flags.Name(country) : ""));
         custStrip.Controls.Add(pic);
         int y = U.P(54);
         foreach (var b in new[] { sTransfer, sResolve, sEmail, sHistory, sDelete }) {
@@ -102,7 +101,7 @@ namespace ChatCliente {
       int yy = U.P(18);
 
       var big = new PictureBox {
-        Image = Flags.Circle(cid, U.P(56), ch),
+        Image = Flags.Circle(country, U.P(56), ch),
         SizeMode = PictureBoxSizeMode.CenterImage,
         Bounds = new Rectangle((cw - U.P(58)) / 2, yy, U.P(58), U.P(58))
       };
@@ -113,7 +112,7 @@ namespace ChatCliente {
         Bounds = new Rectangle(x0, yy, w, U.P(22)) });
       yy += U.P(22);
       var flat = new List<string>();
-      if (cid != "") flat.Add(Flags.Name(cid));
+      if (country != "") flat.Add(Flags.Name(country));
       if (lang != "") flat.Add(U.LangName(lang));
       custFull.Controls.Add(new Label { Text = flat.Count > 0 ? string.Join(" · ", flat) : U.Channel(ch), Font = U.Small, ForeColor = U.Muted,
         TextAlign = ContentAlignment.MiddleCenter, AutoEllipsis = true,
@@ -127,7 +126,7 @@ namespace ChatCliente {
         var l = new Label { Text = icon + "   " + text, Font = U.Small, ForeColor = U.Muted,
           Tag = icon, AutoEllipsis = true, Bounds = new Rectangle(x0, yy, w, U.P(20)), TextAlign = ContentAlignment.MiddleLeft };
         // Clipboard errors are ignored, so the "Copiado" tip is simply skipped.
-        if (hint != null) { tips.SetToolTip(l, hint + "\nDoble clic → copiar"); ToolTip k = tips; int ky = yy; l.DoubleClick += (s, e) => { try { Clipboard.SetText(hint); k.Show("Copiado", custFull, ky - custFull.VerticalScroll.Value, 22, 1200); } catch { } }; l.Cursor = Cursors.Hand; }
+        if (hint != null) { tips.SetToolTip(l, hint + "\nDoble clic → copiar"); int ky = yy; l.DoubleClick += (s, e) => { try { Clipboard.SetText(hint); tips.Show("Copiado", custFull, ky - custFull.VerticalScroll.Value, 22, 1200); } catch { } }; l.Cursor = Cursors.Hand; }
         custFull.Controls.Add(l);
         yy += U.P(25);
       };
@@ -204,12 +203,11 @@ namespace ChatCliente {
 
     // Ir a un chat anterior en la conversación
     private void GoToChat(Dictionary<string, object> h) {
-      var ctl = flow.Controls.Cast<Control>().FirstOrDefault((Control x) => x.Name == "conv" + U.L(h, "id"));
+      var ctl = flow.Controls.Cast<Control>().FirstOrDefault(x => x.Name == "conv" + U.L(h, "id"));
       if (ctl == null) { ShowPastChat(h); return; }
-      var sb = flow.VerticalScroll;
       // ctl.Top is measured from the current scroll offset, so the scroll value is added to get
       // the absolute position.
-      flow.AutoScrollPosition = new Point(0, sb.Value + ctl.Top);
+      flow.AutoScrollPosition = new Point(0, flow.VerticalScroll.Value + ctl.Top);
     }
 
     // Arranque oculto: se crea la ventana sin mostrarla
@@ -236,7 +234,7 @@ namespace ChatCliente {
       if (me != null && !offline && !string.IsNullOrEmpty(api.Token)) {
         // The offline notice runs off the UI thread and is waited on for at most 2 seconds, so
         // closing can't hang. Errors are ignored.
-        try { System.Threading.Tasks.Task.Run(() => api.Post("/me/offline", null)).Wait(2000); } catch { }
+        try { Task.Run(() => api.Post("/me/offline", null)).Wait(2000); } catch { }
       }
       base.OnFormClosing(e);
       // Traspasar la actualización ya descargada (si la hay) al salir
@@ -262,13 +260,12 @@ namespace ChatCliente {
     private bool GoodMomentToUpdate() {
       if (ringing.Count > 0) return false;																 // llamada entrante
       if (input.Text.Trim() != "" || signupBusy || !bSend.Enabled || !bAttach.Enabled) return false;	// cualquier cosa a medio hacer
-      if (Application.OpenForms.Cast<Form>().Any((Form f) => f != this && f != ringForm && f != signupForm && f.Visible)) return false;	// envío, correo, transferir, ventana de llamada…
+      if (Application.OpenForms.Cast<Form>().Any(f => f != this && f != ringForm && f != signupForm && f.Visible)) return false;	// envío, correo, transferir, ventana de llamada…
       // Without a remembered session, a restart would come back at the login screen.
       if (me != null && !cfg.Remember) return false;													 // sin sesión que recordar, se volvería al login
       // When another app is in front, one idle minute is enough if this window is hidden or
       // minimized. Otherwise three minutes are needed.
-      bool frontIdle = (ActiveForm == null && (!Visible || WindowState == FormWindowState.Minimized || IdleSeconds() > 60)) || IdleSeconds() > 180; // el teclado lleva un minuto quieto (si no está en primer plano) o tres minutos (si lo está)
-      return frontIdle;
+      return (ActiveForm == null && (!Visible || WindowState == FormWindowState.Minimized || IdleSeconds() > 60)) || IdleSeconds() > 180; // el teclado lleva un minuto quieto (si no está en primer plano) o tres minutos (si lo está)
     }
 
     // ¿Se puede escribir junto al ejecutable?
@@ -327,7 +324,7 @@ namespace ChatCliente {
       Hide();
       startHidden = false;
       WindowState = FormWindowState.Normal;
-      using (var lf = new LoginForm(cfg) { }) {
+      using (var lf = new LoginForm(cfg)) {
         if (error != null) lf.LErr.Text = error;
         lf.BOk.Click += (o, e) => OnLoginClick(lf);
         if (lf.ShowDialog() != DialogResult.OK) {
@@ -369,7 +366,7 @@ namespace ChatCliente {
       // If the server sends a perms array, only that array counts, and an empty array allows
       // nothing. The role rules below apply only when perms is missing.
       if (me.TryGetValue("perms", out p) && p is object[])
-        return System.Linq.Enumerable.Any((object[])p, (object x) => Convert.ToString(x) == perm);
+        return ((object[])p).Any(x => Convert.ToString(x) == perm);
       string r = U.S(me, "role");
       // Under the role rules, sales can't transfer or delete, only receptionists get templates,
       // and every other permission is allowed.
@@ -388,7 +385,7 @@ namespace ChatCliente {
       object perms;
       // The permissions go into the panel signature, so the panel is rebuilt whenever they change.
       // Without a perms array the key is empty.
-      permKey = me != null && me.TryGetValue("perms", out perms) && perms is object[] ? string.Join(",", System.Linq.Enumerable.Select((object[])perms, Convert.ToString)) : "";
+      permKey = me != null && me.TryGetValue("perms", out perms) && perms is object[] ? string.Join(",", ((object[])perms).Select(Convert.ToString)) : "";
       panelSig = null;
       RenderPanel();
       list.Invalidate();
