@@ -31,7 +31,7 @@ namespace ChatCliente
             // Captured before any await, so a chat switch mid-request still acts on this id, and
             // the header is redrawn only if it is still open.
             long id = activeId;
-            if (id == 0 || !convs.TryGetValue(id, out var c0)) return;
+            if (id == 0 || !convs.ContainsKey(id)) return;
             bool resolve = !ActiveResolved();
             List<long> ids = resolve
                 ? new List<long> { id }
@@ -65,7 +65,7 @@ namespace ChatCliente
             bDelete.Enabled = false;
             try
             {
-                var fresh = U.A((await Task.Run(() => api.Get("/conversations/" + id + "/thread"))), "conversations");
+                var fresh = U.A(await Task.Run(() => api.Get("/conversations/" + id + "/thread")), "conversations");
                 // Server results overwrite and extend the local entries by id.
                 foreach (var c in fresh) luz[U.L(c, "id")] = c;
             }

@@ -168,7 +168,7 @@ namespace ChatCliente
         private Dictionary<string, object> Representative(List<Dictionary<string, object>> l)
         {
             return l.OrderBy(c => ringing.Contains(U.L(c, "id")) ? 0 : 1)
-                .ThenBy(c => Array.IndexOf(new[] { "transfer", "mine", "new", "others", "done" }, GroupOf(c)))
+                .ThenBy(c => Array.IndexOf(Groups, GroupOf(c)))
                 .ThenByDescending(c => Math.Max(U.L(c, "last_customer_at"), U.L(c, "created_at")))
                 .First();
         }
@@ -245,7 +245,7 @@ namespace ChatCliente
         private bool PanelCollapsedNow
         {
             // A window narrower than U.P(1000) folds the sheet unless it was forced open.
-            get { return panelForceOpen ? false : (cfg.PanelCollapsed || ClientSize.Width < U.P(1000)); }
+            get { return !panelForceOpen && (cfg.PanelCollapsed || ClientSize.Width < U.P(1000)); }
         }
 
         private void TogglePanel()

@@ -71,14 +71,13 @@ namespace ChatCliente {
         /// <summary>
         /// IsIconic returns true while the window is minimized.
         /// </summary>
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        [DllImport("user32.dll")]
         static extern bool IsIconic(IntPtr h);
-        [System.Runtime.InteropServices.DllImport("user32.dll",
-            CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         static extern bool ShowWindow(IntPtr h, int cmd);
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        [DllImport("user32.dll")]
         static extern bool SetForegroundWindow(IntPtr h);
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        [DllImport("user32.dll")]
         static extern bool GetLastInputInfo(ref LastInput p);
     }
 }
