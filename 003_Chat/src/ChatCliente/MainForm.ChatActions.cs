@@ -57,17 +57,17 @@ namespace ChatCliente
         private async void DoDelete(long id)
         {
             if (id == 0 || !convs.TryGetValue(id, out var c0)) return;
-            var luz = new Dictionary<long, Dictionary<string, object>>();
+            var chats = new Dictionary<long, Dictionary<string, object>>();
             // Seed with the locally known chats of this contact, so the delete still works when
             // the thread request returns 404.
-            foreach (var one in PersonIds(id)) if (convs.ContainsKey(one)) luz[one] = convs[one];
+            foreach (var one in PersonIds(id)) if (convs.ContainsKey(one)) chats[one] = convs[one];
             bool ok = true;
             bDelete.Enabled = false;
             try
             {
                 var fresh = U.A(await Task.Run(() => api.Get("/conversations/" + id + "/thread")), "conversations");
                 // Server results overwrite and extend the local entries by id.
-                foreach (var c in fresh) luz[U.L(c, "id")] = c;
+                foreach (var c in fresh) chats[U.L(c, "id")] = c;
             }
             catch (ApiException ex)
             {
@@ -78,13 +78,13 @@ namespace ChatCliente
             }
             finally { bDelete.Enabled = true; }
             if (!ok) return;
-            string who = PersonName(c0, luz.Keys);
+            string who = PersonName(c0, chats.Keys);
             // The prompt lists at most the 8 newest chats, then an ellipsis. For 12 chats it shows
             // 8 lines and "…".
-            string extra = luz.Count == 1 ? "" : "Son " + luz.Count + " chats:\n" + string.Join("\n",
-                luz.Values.OrderByDescending(c => U.L(c, "created_at")).Take(8)
+            string extra = chats.Count == 1 ? "" : "Son " + chats.Count + " chats:\n" + string.Join("\n",
+                chats.Values.OrderByDescending(c => U.L(c, "created_at")).Take(8)
                     .Select(c => "   • " + PersonName(c, new[] { U.L(c, "id") }))) +
-                (luz.Count > 8 ? "\n   …" : "") + "\n\n";
+                (chats.Count > 8 ? "\n   …" : "") + "\n\n";
             // Button2 makes "No" the default, so Enter does not delete.
             if (MessageBox.Show(this,
                 "¿Borrar definitivamente la conversación con " + who + "?\n\n" + extra +
@@ -98,7 +98,7 @@ namespace ChatCliente
             {
                 // Each chat is dropped from every local cache only after its own DELETE succeeds.
                 // On a failure the remaining chats stay.
-                foreach (var one in luz.Keys.ToList())
+                foreach (var one in chats.Keys.ToList())
                 {
                     await Task.Run(() => api.Delete("/conversations/" + one));
                     convs.Remove(one); thread.Remove(one); msgs.Remove(one); unread.Remove(one); ringing.Remove(one);

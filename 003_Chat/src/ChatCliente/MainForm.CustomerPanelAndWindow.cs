@@ -29,18 +29,18 @@ namespace ChatCliente {
       List<Dictionary<string, object>> hist;
       histories.TryGetValue(activeId, out hist);
       bool histL = histLoading.Contains(activeId);
-      var fr = new List<string[]>();
+      var answers = new List<string[]>();
       var cs = new List<Dictionary<string, object>>();
       foreach (var x in ids) { var v = ConvOf(x); if (v != null) cs.Add(v); }
       cs = cs.OrderBy(x => U.L(x, "created_at")).ToList();
       foreach (var x in cs) {
         // Chats are taken oldest first. RemoveAll followed by Add lets the newest answer for a
         // label win and moves that label to the end.
-        foreach (var a in U.A(x, "answers")) { fr.RemoveAll(p => p[0] == U.S(a, "label")); fr.Add(new string[] { U.S(a, "label"), U.S(a, "value") }); }
+        foreach (var a in U.A(x, "answers")) { answers.RemoveAll(p => p[0] == U.S(a, "label")); answers.Add(new string[] { U.S(a, "label"), U.S(a, "value") }); }
       }
       // La firma abarca todo lo que pinta el panel
       var sig = string.Join("|", new object[] {
-        string.Join(";", fr.Select(x => x[0] + "=" + x[1])), activeId, collapsed, custFull.Width, custFull.Height,
+        string.Join(";", answers.Select(x => x[0] + "=" + x[1])), activeId, collapsed, custFull.Width, custFull.Height,
         ActiveResolved(), nm, email, string.Join(",", chs), country, lang, U.L(c, "assigned_to"),
         hist == null ? -1 : hist.Count, histL, histOpen, permKey, bResolve.Enabled
       });
@@ -132,7 +132,7 @@ namespace ChatCliente {
       };
       foreach (var x in chs) { var pn = x.Split('|')[0]; var pi = x.Split('|')[1]; row(pn == "whatsapp" ? "\uE717" : (pn == "facebook" ? "\uE8BD" : "\uE774"), U.Channel(pn) + (pi != "" ? " · " + pi : ""), null); }
       if (email != "") row("\uE715", email, null);
-      foreach (var f in fr) row("\uE8BD", f[0] + ": " + f[1], null);
+      foreach (var f in answers) row("\uE8BD", f[0] + ": " + f[1], null);
       row("\uE823", "Inicio " + U.Time(U.L(c, "created_at")), null);
       long asg = U.L(c, "assigned_to");
       row("\uE77B", asg != 0 ? "Atiende: " + AgentName(asg) : "Sin asignar", null);

@@ -109,11 +109,11 @@ namespace ChatCliente
         // Las conversaciones de la persona activa y las del hilo cargado.
         private HashSet<long> ActiveIds()
         {
-            HashSet<long> out_ = new HashSet<long>();
-            if (activeId == 0) return out_;
-            foreach (long id in PersonIds(activeId)) out_.Add(id);
-            foreach (long id in thread.Keys) out_.Add(id);
-            return out_;
+            HashSet<long> ids = new HashSet<long>();
+            if (activeId == 0) return ids;
+            foreach (long id in PersonIds(activeId)) ids.Add(id);
+            foreach (long id in thread.Keys) ids.Add(id);
+            return ids;
         }
 
         private Dictionary<string, object> ConvOf(long id)
@@ -143,17 +143,17 @@ namespace ChatCliente
         // o del propio agente.
         private List<long> ActionIds()
         {
-            long me_id = U.L(me, "id");
+            long myId = U.L(me, "id");
             // The shown conversation is always first and is kept whatever its status or owner.
-            List<long> out_ = new List<long> { activeId };
+            List<long> ids = new List<long> { activeId };
             foreach (long id in ActiveIds())
             {
                 Dictionary<string, object> c = ConvOf(id);
                 if (id == activeId || c == null || U.S(c, "status") != "open") continue;
                 long owner = U.L(c, "assigned_to");
-                if (owner == 0 || owner == me_id) out_.Add(id);
+                if (owner == 0 || owner == myId) ids.Add(id);
             }
-            return out_;
+            return ids;
         }
 
         private bool ActiveResolved()

@@ -38,9 +38,9 @@ namespace ChatCliente {
             // Las llamadas sin atender se resaltan en la fila.
             bool ringingItem = it.Ids.Any(ringing.Contains);
             // Status comes from the item's own conversation, not from the newest merged one.
-            string urg = U.S(c, "status");
+            string state = U.S(c, "status");
             string grp = it.Group;
-            bool done = urg == "resolved", closed = urg == "closed";
+            bool done = state == "resolved", closed = state == "closed";
 
             // A ringing call wins over the selection highlight.
             using (var bg = new SolidBrush(ringingItem ? Color.FromArgb(255, 240, 214) : cur ? U.BrandL : Color.White)) g.FillRectangle(bg, r);
@@ -150,10 +150,10 @@ namespace ChatCliente {
             waitShown = wait > 0;
             lWait.Visible = waitShown;
             if (wait > 0) {
-                Color cbg, cfg;
-                WaitColors(wait, out cbg, out cfg);
+                Color wbg, wfg;
+                WaitColors(wait, out wbg, out wfg);
                 lWait.Text = "esperando " + U.Wait(wait);
-                lWait.BackColor = cbg; lWait.ForeColor = cfg;
+                lWait.BackColor = wbg; lWait.ForeColor = wfg;
             }
             LayoutHead();
 
@@ -278,10 +278,10 @@ namespace ChatCliente {
             // typingSig, so the later UpdateTyping always rebuilds them after the last bubble.
             RemoveTyping();
             foreach (var x in list) {
-                long m_id = U.L(x, "id");
+                long mid = U.L(x, "id");
                 // Without reset, only ids never drawn are added, always at the end of the list.
-                if (rendered.Contains(m_id)) continue;          // ya pintado
-                rendered.Add(m_id);
+                if (rendered.Contains(mid)) continue;          // ya pintado
+                rendered.Add(mid);
                 long conv = U.L(x, "conversation_id");
                 var f = ConvOf(conv);
                 // Separador con el canal y la fecha cada vez que cambia de chat (solo si hay mas de uno).
