@@ -36,7 +36,7 @@ partial class MainForm : Form
 
     private void OnReplyBarPaint(object s, PaintEventArgs e) { using (var p = new Pen(U.Line)) { e.Graphics.DrawLine(p, 0, 0, replyBar.Width, 0); } }
 
-    private void OnBotsLinkClicked(object s, LinkLabelLinkClickedEventArgs e) { ShowReplyMenu(); }
+    private void OnReplyLinkClicked(object s, LinkLabelLinkClickedEventArgs e) { ShowReplyMenu(); }
 
     private void OnReplyNewClicked(object s, LinkLabelLinkClickedEventArgs e) { SelectConv(replyNewId); }
 
@@ -70,9 +70,9 @@ partial class MainForm : Form
     private void OnTrayBalloonClick(object s, EventArgs e) { ShowMain(); }
 
     /// <summary>
-    /// The tray menu does not open when BuildMsgMenu returns false.
+    /// The message menu does not open when BuildMsgMenu returns false.
     /// </summary>
-    private void OnTrayMenuOpening(object s, CancelEventArgs e) { e.Cancel = !BuildMsgMenu(); }
+    private void OnMsgMenuOpening(object s, CancelEventArgs e) { e.Cancel = !BuildMsgMenu(); }
 
     private void OnOpenClick(object s, EventArgs e) { ShowMain(); }
 

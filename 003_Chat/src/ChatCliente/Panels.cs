@@ -46,8 +46,8 @@ namespace ChatCliente
             Controls.Add(right); Controls.Add(left);
 
             list.DisplayMember = "Text";
-            list.SelectedIndexChanged += (s, e) => Select();
-            // ClearSelected raises SelectedIndexChanged, but Select returns when nothing is
+            list.SelectedIndexChanged += (s, e) => LoadSelected();
+            // ClearSelected raises SelectedIndexChanged, but LoadSelected returns when nothing is
             // selected, so the cleared editors stay empty.
             newBtn.Click += (s, e) => { list.ClearSelected(); editingId = 0; title.Text = ""; body.Text = ""; title.Focus(); };
             save.Click += async (s, e) => await Save();
@@ -66,7 +66,7 @@ namespace ChatCliente
             // their text.
             for (int i = 0; i < list.Items.Count; i++) { if (((Item)list.Items[i]).Id == selectId) list.SelectedIndex = i; }
         }
-        private void Select()
+        private void LoadSelected()
         {
             var it = list.SelectedItem as Item; if (it == null) return;
             var t = Items.FirstOrDefault(x => U.L(x, "id") == it.Id); if (t == null) return;
