@@ -113,17 +113,17 @@ namespace ChatCliente {
             // Only chat rows show the trash action, and only while Can("delete") allows it. Header
             // rows never do.
             list.CanTrash = i => i >= 0 && i < list.Items.Count && list.Items[i] is ConvItem && Can("delete");
-            list.TrashClicked += i => { var ii = (i >= 0 && i < list.Items.Count) ? list.Items[i] as ConvItem : null; if (ii != null) DoDelete(ii.Id); };
+            list.TrashClicked += i => { var item = (i >= 0 && i < list.Items.Count) ? list.Items[i] as ConvItem : null; if (item != null) DoDelete(item.Id); };
             // Seleccionar una cabecera pliega o despliega su grupo; seleccionar un
             // chat que no está abierto lo abre.
             list.SelectedIndexChanged += (s, e) => {
                 // While renderingList is set, selection changes are ignored. This keeps
                 // RenderList's own repopulating from toggling groups or opening chats.
                 if (renderingList) return;
-                var hh = list.SelectedItem as HeaderItem;
+                var header = list.SelectedItem as HeaderItem;
                 // Remove returns false when the key was absent, so this toggles the key and then
                 // rebuilds the list.
-                if (hh != null) { if (!collapsedGroups.Remove(hh.Key)) collapsedGroups.Add(hh.Key); RenderList(); return; }
+                if (header != null) { if (!collapsedGroups.Remove(header.Key)) collapsedGroups.Add(header.Key); RenderList(); return; }
                 // A row can stand for several ids. A row whose ids already include the active chat
                 // is not reopened.
                 var c = list.SelectedItem as ConvItem; if (c != null && !c.Ids.Contains(activeId)) OpenChat(c.Id);
@@ -134,11 +134,11 @@ namespace ChatCliente {
                 // Clicking the row that is already selected raises no SelectedIndexChanged, so
                 // this case is handled here. It only opens when the active chat's row also holds
                 // another id that is ringing.
-                int ii = list.IndexFromPoint(e.Location);
-                var ci = (ii >= 0 && ii < list.Items.Count) ? list.Items[ii] as ConvItem : null;
-                if (ci != null && e.Button == MouseButtons.Left && ci.Ids.Contains(activeId)
-                    && ci.Ids.Any(x => x != activeId && ringing.Contains(x)))
-                    OpenChat(ci.Id);
+                int index = list.IndexFromPoint(e.Location);
+                var item = (index >= 0 && index < list.Items.Count) ? list.Items[index] as ConvItem : null;
+                if (item != null && e.Button == MouseButtons.Left && item.Ids.Contains(activeId)
+                    && item.Ids.Any(x => x != activeId && ringing.Contains(x)))
+                    OpenChat(item.Id);
             };
 
             // Cabecera: identidad y tiempo de espera a la izquierda, acciones a la
