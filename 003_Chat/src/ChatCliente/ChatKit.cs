@@ -527,8 +527,8 @@ namespace ChatCliente
     // papelera no llega a la base.
     internal class ConvListBox : ListBox
     {
-        public System.Func<int, bool> CanTrash = delegate { return false; };
-        public event System.Action<int> TrashClicked;
+        public Func<int, bool> CanTrash = delegate { return false; };
+        public event Action<int> TrashClicked;
         public int HoverTrash = -1;
 
         public ConvListBox() { DoubleBuffered = true; }
@@ -564,7 +564,7 @@ namespace ChatCliente
                     var h = TrashClicked;
                     // The handler is read before BeginInvoke, so it runs even if a subscriber is
                     // removed in the meantime.
-                    if (h != null) BeginInvoke((System.Action)(delegate { h(idx); }));
+                    if (h != null) BeginInvoke((Action)(delegate { h(idx); }));
                     // Returning before base means a trash click neither selects the row nor counts
                     // towards a double-click.
                     return;

@@ -160,7 +160,7 @@ namespace ChatCliente {
         if (histOpen) {
           foreach (var h2 in hist) {
             // A C# foreach variable is new on each pass, so each row's handler opens its own chat.
-            Action<object, System.EventArgs> go = (s, e) => GoToChat(h2);
+            Action<object, EventArgs> go = (s, e) => GoToChat(h2);
             string est = U.S(h2, "status") == "resolved" ? "resuelto" : (U.S(h2, "status") == "closed" ? "cerrado" : "abierto");
             // created_at is in Unix milliseconds and is shown as a local date.
             string fe = DateTimeOffset.FromUnixTimeMilliseconds(U.L(h2, "created_at")).LocalDateTime.ToString("dd/MM/yyyy");
