@@ -48,7 +48,7 @@ namespace chat
             var encrypted = Convert.FromBase64String(encryptedText);
             byte[] salt = null;
 
-            if (encrypted.Length > 16 && Encoding.UTF8.GetString(encrypted).StartsWith("Salted__"))
+            if (encrypted.Length > 16 && Encoding.UTF8.GetString(encrypted).StartsWith("Salted__", StringComparison.Ordinal))
             {
                 salt = new byte[8];
                 Buffer.BlockCopy(encrypted, 8, salt, 0, 8);

@@ -35,4 +35,15 @@ public class CryptoTests
     {
         Assert.Equal("Grüße, Alice", crypto.Decrypt(OpenSsl("Grüße, Alice", "-salt").Trim(), "pässword"));
     }
+
+    [Fact]
+    public void Decrypt_ReadsASaltThatBeginsWithACombiningMark()
+    {
+        // The salt's first two bytes are U+0301 in UTF-8, which a comparison by culture joins to the '_' before it.
+        // With -S, openssl writes no header, so the test puts it in front.
+        var salt = Convert.FromHexString("CC81000000000000");
+        var body = Convert.FromBase64String(OpenSsl("Grüße, Alice", "-S", Convert.ToHexString(salt)));
+        var text = Convert.ToBase64String("Salted__"u8.ToArray().Concat(salt).Concat(body).ToArray());
+        Assert.Equal("Grüße, Alice", crypto.Decrypt(text, "pässword"));
+    }
 }
